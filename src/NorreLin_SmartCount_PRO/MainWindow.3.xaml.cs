@@ -1096,7 +1096,7 @@ namespace NorreLin_SmartCount_PRO
                         if (!string.IsNullOrEmpty(pdf_report_table_data))
                         {
                             string[] table_float = pdf_report_table_data.Split(';');
-                            pdfTable(table_float, doc, page, gfx, 90, PdfSharp.Drawing.XFontStyle.Regular, pdf_report_date_stamp, total_pages_dec, "standard");
+                            pdfTable(table_float, doc, page, gfx, 90, PdfSharp.Drawing.XFontStyleEx.Regular, pdf_report_date_stamp, total_pages_dec, "standard");
                         }
                         doc.Save(rep_pdf_file);
                         WriteLog("pdf report file generated: " + rep_pdf_file, log_file, "INFO");
@@ -1250,7 +1250,7 @@ namespace NorreLin_SmartCount_PRO
                                 {
                                     table_dept_string = table_dept_string.Substring(0, table_dept_string.Length - 1);
                                     string[] table_float = table_dept_string.Split(';');
-                                    pdfTable(table_float, doc, page, gfx, 90, PdfSharp.Drawing.XFontStyle.Regular, pdf_report_date_stamp, total_pages_dec, "dept");
+                                    pdfTable(table_float, doc, page, gfx, 90, PdfSharp.Drawing.XFontStyleEx.Regular, pdf_report_date_stamp, total_pages_dec, "dept");
                                 }
                                 try
                                 {

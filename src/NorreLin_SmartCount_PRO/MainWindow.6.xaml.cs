@@ -811,7 +811,7 @@ namespace NorreLin_SmartCount_PRO
                     pdf_head = "Abteilungszähler-Bericht vom " + datetime + " (Kundennummer " + cust_no + ")";
                 }
 
-                XFont font_pdf_head = new XFont("Courier", 16, XFontStyle.Bold);
+                XFont font_pdf_head = new XFont("Courier", 16, XFontStyleEx.Bold);
                 XRect rect_pdf_head = new XRect(10, 16, page.Width, 20);
                 gfx.DrawString(pdf_head, font_pdf_head, XBrushes.OrangeRed, rect_pdf_head, XStringFormats.BottomCenter);
 
@@ -846,10 +846,10 @@ namespace NorreLin_SmartCount_PRO
                 }
 
 
-                XImage pdf_foot_logo = XImage.FromGdiPlusImage(NorreLin_SmartCount_PRO.Properties.Resources.NorreLin_Schriftzug_transparent);
+                XImage pdf_foot_logo = XImage.FromStream(NorreLin_SmartCount_PRO.Properties.Resources.NorreLin_Schriftzug_transparent);
 
                 string pdf_foot = "SmartCount PRO | Programmversion v" + prg_version + create_to_mail + to_mail + create_cc_mail + create_from;
-                XFont font_pdf_foot = new XFont("Courier", 7, XFontStyle.Regular);
+                XFont font_pdf_foot = new XFont("Courier", 7, XFontStyleEx.Regular);
 
 
                 // Y positions are in points: 569 sits near the bottom of a landscape A4 page (595
@@ -884,7 +884,7 @@ namespace NorreLin_SmartCount_PRO
                 if (activation_mode == "DEMO")
                 {
                     string pdf_demo_note = "DEMO-Modus";
-                    XFont font_pdf_demo_note = new XFont("Courier", 12, XFontStyle.BoldItalic);
+                    XFont font_pdf_demo_note = new XFont("Courier", 12, XFontStyleEx.BoldItalic);
                     XRect rect_pdf_demo_note = new XRect(0, 42, page.Width, 15);
                     gfx.DrawString(pdf_demo_note, font_pdf_demo_note, XBrushes.Red, rect_pdf_demo_note, XStringFormats.Center);
                 }
@@ -899,13 +899,13 @@ namespace NorreLin_SmartCount_PRO
                     string[] pdf_head_table = "Geräte-Modell;Seriennummer;Geräte-IP-Adresse§(Gruppe);DNS-Hostname;Abruf-Zeitpunkt;Gesamt-Druckzähler;SW-Druckzähler;Farb-Druckzähler;Scanzähler".Split(';');
                     // The header row is sent through pdfTable as well, so the header starts its
                     // own row and page counting at 1.
-                    pdfTable(pdf_head_table, doc, page, gfx, 65, XFontStyle.Bold, datetime, pdf_totalpages, doc_type);
+                    pdfTable(pdf_head_table, doc, page, gfx, 65, XFontStyleEx.Bold, datetime, pdf_totalpages, doc_type);
                 }
                 //
                 if (doc_type == "dept")
                 {
                     string[] pdf_head_table = "Abteilungscode;Gesamt-Druckzähler;SW-Druckzähler;Farb-Druckzähler;Scanzähler".Split(';');
-                    pdfTable(pdf_head_table, doc, page, gfx, 65, XFontStyle.Bold, datetime, pdf_totalpages, doc_type);
+                    pdfTable(pdf_head_table, doc, page, gfx, 65, XFontStyleEx.Bold, datetime, pdf_totalpages, doc_type);
                 }
 
             }
@@ -921,7 +921,7 @@ namespace NorreLin_SmartCount_PRO
         /// redraws the header and footer there. A trailing "$" greys the cell and is removed; a "§"
         /// splits the text into a caption and a smaller second line.
         /// </summary>
-        public void pdfTable(string[] Dataset, PdfDocument doc, PdfPage page, XGraphics gfx, int StartYPos, XFontStyle CellFont, string datetime, decimal pdf_totalpages, string doc_type)
+        public void pdfTable(string[] Dataset, PdfDocument doc, PdfPage page, XGraphics gfx, int StartYPos, XFontStyleEx CellFont, string datetime, decimal pdf_totalpages, string doc_type)
         {
             try
             {

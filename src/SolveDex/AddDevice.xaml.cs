@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace SolveDex
+namespace NorreLin_SmartCount_PRO
 {
     /// <summary>
     /// Interaktionslogik für AddDevice.xaml

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 
-namespace SolveDex
+namespace NorreLin_SmartCount_PRO
 {
     /// <summary>
     /// Interaktionslogik für EditRange.xaml

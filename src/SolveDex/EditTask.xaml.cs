@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Text.RegularExpressions;
 
-namespace SolveDex
+namespace NorreLin_SmartCount_PRO
 {
     public partial class EditTask : Window
     {

@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace SolveDex
+namespace NorreLin_SmartCount_PRO
 {
 	/// <summary>
 	/// Interaction logic for MainWindow.xaml

@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace SolveDex
+namespace NorreLin_SmartCount_PRO
 {
     /// <summary>
     /// Interaktionslogik für MainWindow.xaml

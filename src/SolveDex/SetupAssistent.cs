@@ -9,7 +9,7 @@ using MailKit.Net.Smtp;
 using MimeKit;
 using MailKit.Security;
 
-namespace SolveDex
+namespace NorreLin_SmartCount_PRO
 {
     /// <summary>
     /// Interaction logic for setupassistent.xaml
