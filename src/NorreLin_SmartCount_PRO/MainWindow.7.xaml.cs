@@ -494,18 +494,9 @@ namespace NorreLin_SmartCount_PRO
                     // levels at fields 5, 7, ..., 31; the ordered flags sit in between
                     int level = int.Parse(last_scan[5 + 2 * i]);
                     supply_headers[i].Content = supply_names[5 + 2 * i].Replace("supply_level_", "");
-                    supply_bars[i].Value = Math.Max(level, 0);
-                    supply_labels[i].Content = level + " %";
-                    // The tonerbag reports -8 for nearly full and -3 for no level.
-                    if (level == -8)
-                    {
-                        supply_bars[i].Value = 100;
-                        supply_labels[i].Content = "fast voll";
-                    }
-                    if (level == -3)
-                    {
-                        supply_labels[i].Content = "OK";
-                    }
+                    // The tonerbag reads -8 when nearly full and -3 when it has room (a new bag).
+                    supply_bars[i].Value = level == -8 ? 100 : Math.Max(level, 0);
+                    supply_labels[i].Content = level >= 0 ? level + " %" : level == -8 ? "fast voll" : level == -3 ? "OK" : "unbekannt";
                     supply_panels[i].Visibility = level == -1 ? Visibility.Collapsed : Visibility.Visible;
                 }
             }

@@ -863,7 +863,7 @@ namespace NorreLin_SmartCount_PRO
                                         bool ip_check = false;
                                         foreach (string ip in ip_list)
                                         {
-                                            if (nm_scan.ToString() == sc_conv + (int.Parse(ip)).ToString("D3"))
+                                            if (nm_scan.ToString("D12") == sc_conv + (int.Parse(ip)).ToString("D3"))
                                             {
                                                 ip_check = true;
                                                 break;
@@ -878,7 +878,7 @@ namespace NorreLin_SmartCount_PRO
                                     // With no separator, the last octet must match exactly.
                                     if (!nk_mask.Contains(Convert.ToChar("-")) && !nk_mask.Contains(Convert.ToChar(",")) && !nk_mask.Contains(Convert.ToChar("/")))
                                     {
-                                        if (nm_scan.ToString() == sc_conv + (int.Parse(nk_mask)).ToString("D3"))
+                                        if (nm_scan.ToString("D12") == sc_conv + (int.Parse(nk_mask)).ToString("D3"))
                                         {
                                             group_id = nm_scan_value;
                                             break;
