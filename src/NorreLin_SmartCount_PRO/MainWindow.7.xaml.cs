@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using System.Windows.Threading;
 using MimeKit;
 
@@ -111,13 +112,7 @@ namespace NorreLin_SmartCount_PRO
             lb_version.Content = "Version " + prg_version;
 
             fill_settings();
-            if (lock_settings == "1")
-            {
-                grid_settings.IsEnabled = false;
-                sv_advanced_settings.IsEnabled = false;
-                lb_lock_settings.Visibility = Visibility.Visible;
-            }
-            bt_add_device.IsEnabled = activation_mode == "LICENSED" && grid_settings.IsEnabled;
+            apply_lock_settings();
             bt_create_task.IsEnabled = activation_mode == "LICENSED";
             update_device_list("", "");
             update_task_list();
@@ -139,7 +134,12 @@ namespace NorreLin_SmartCount_PRO
             }
             else
             {
-                throw_scheduler_warning = scheduler_active == "1" && flag_active_schedule_tasks
+                // write_schtask stamps scheduler_activated; the first "-scheduler" run comes up to
+                // 10 minutes after the registration, so a young stamp counts like a beacon.
+                DateTime activated;
+                bool recently_activated = DateTime.TryParseExact(scheduler_activated, "dd.MM.yyyy HH:mm", CultureInfo.CurrentCulture, DateTimeStyles.None, out activated)
+                    && (DateTime.Now - activated).TotalDays <= 1;
+                throw_scheduler_warning = scheduler_active == "1" && flag_active_schedule_tasks && !recently_activated
                     && (!File.Exists(scheduler_beacon) || (DateTime.Now - File.GetLastWriteTime(scheduler_beacon)).TotalDays > 1);
                 this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new delegate_startup_messagebox(() =>
                 {
@@ -150,6 +150,39 @@ namespace NorreLin_SmartCount_PRO
                     }
                 }));
             }
+        }
+
+        /// <summary>
+        /// lock_settings "1" locks the settings and the advanced settings. Add, delete and web page
+        /// then follow as stop_worker decides them.
+        /// </summary>
+        private void apply_lock_settings()
+        {
+            bool unlocked = lock_settings != "1";
+            grid_settings.IsEnabled = unlocked;
+            sv_advanced_settings.IsEnabled = unlocked;
+            lb_lock_settings.Visibility = unlocked ? Visibility.Collapsed : Visibility.Visible;
+            bt_add_device.IsEnabled = activation_mode == "LICENSED" && unlocked;
+            bt_delete_device.IsEnabled = bt_add_device.IsEnabled && lv_devicelist.SelectedItems.Count > 0;
+            bt_open_webui.IsEnabled = bt_delete_device.IsEnabled;
+        }
+
+        /// <summary>
+        /// AltGr + L (Ctrl + Alt to WPF) on the Information tab switches the settings lock, as the
+        /// setup assistant tells the user.
+        /// </summary>
+        private void toggle_lock_settings(object sender, KeyEventArgs e)
+        {
+            Key key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (key != Key.L || Keyboard.Modifiers != (ModifierKeys.Control | ModifierKeys.Alt) || window_tabcontrol.SelectedItem != tab_extras)
+            {
+                return;
+            }
+            e.Handled = true;
+            lock_settings = lock_settings == "1" ? "0" : "1";
+            update_config();
+            apply_lock_settings();
+            WriteLog("settings lock switched by AltGr + L: lock_settings=" + lock_settings, log_file, "INFO");
         }
 
         /// <summary>
@@ -379,7 +412,15 @@ namespace NorreLin_SmartCount_PRO
                 return;
             }
             test_address = smtp_test_window.user_input;
-            string smtp_result = send_mail(test_address, "", prod_name + " Test E-Mail", "Wenn Sie diese Nachricht empfangen haben, ist der SMTP-Test von " + prod_name + " erfolgreich gewesen.", "", false);
+            // The message is built as .eml and sent directly, so a failed test is not queued for
+            // retry the way send_mail queues other mails.
+            string smtp_result = send_mail(test_address, "", prod_name + " Test E-Mail", "Wenn Sie diese Nachricht empfangen haben, ist der SMTP-Test von " + prod_name + " erfolgreich gewesen.", "", true);
+            if (File.Exists(smtp_result))
+            {
+                string eml_file = smtp_result;
+                smtp_result = smtp_connect(MimeMessage.Load(eml_file));
+                File.Delete(eml_file);
+            }
             if (string.IsNullOrEmpty(smtp_result))
             {
                 WriteLog("smtp-testmail is sent successfully.", log_file, "INFO");
