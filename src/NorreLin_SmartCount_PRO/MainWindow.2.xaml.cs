@@ -142,23 +142,30 @@ namespace NorreLin_SmartCount_PRO
                 if (MessageBox.Show("Diese Funktion wechselt auf den Tab 'Aufgabe starten' und durchsucht das Netzwerk anhand der Geräte-Sucheinstellungen. Dies kann einige Minuten dauern. Sind Sie sicher?",
                     "Geräte aktualisieren", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
-                    // The full scan reports its progress on the main tab, so the view is switched
-                    // there before the other tabs are locked.
-                    window_tabcontrol.SelectedItem = tab_mainprogram;
-
-                    bt_start_worker.IsEnabled = false;
-                    bt_stop_worker.IsEnabled = true;
-                    combo_main_tasklist.IsEnabled = false;
-                    tab_settings.IsEnabled = false;
-                    tab_devicemgmt.IsEnabled = false;
-                    tab_extras.IsEnabled = false;
-                    flag_ui_start = true;
-
-                    combo_main_tasklist.SelectedItem = null;
-
-                    main_worker.RunWorkerAsync("#fullscan#");
+                    start_worker_on_main_tab("#fullscan#");
                 }
             }
+        }
+
+        /// <summary>
+        /// Full scan and device add report their progress on the main tab, so the view is switched
+        /// there before the other tabs are locked.
+        /// </summary>
+        private void start_worker_on_main_tab(string worker_argument)
+        {
+            window_tabcontrol.SelectedItem = tab_mainprogram;
+
+            bt_start_worker.IsEnabled = false;
+            bt_stop_worker.IsEnabled = true;
+            combo_main_tasklist.IsEnabled = false;
+            tab_settings.IsEnabled = false;
+            tab_devicemgmt.IsEnabled = false;
+            tab_extras.IsEnabled = false;
+            flag_ui_start = true;
+
+            combo_main_tasklist.SelectedItem = null;
+
+            main_worker.RunWorkerAsync(worker_argument);
         }
 
         private void stop_worker(object sender, RoutedEventArgs e)

@@ -559,16 +559,7 @@ namespace NorreLin_SmartCount_PRO
             AddDevice add_device_window = new AddDevice() { Owner = this };
             if (add_device_window.ShowDialog() == true && add_device_window.user_input != "#cancel#")
             {
-                window_tabcontrol.SelectedItem = tab_mainprogram;
-                bt_start_worker.IsEnabled = false;
-                bt_stop_worker.IsEnabled = true;
-                combo_main_tasklist.IsEnabled = false;
-                tab_settings.IsEnabled = false;
-                tab_devicemgmt.IsEnabled = false;
-                tab_extras.IsEnabled = false;
-                flag_ui_start = true;
-                combo_main_tasklist.SelectedItem = null;
-                main_worker.RunWorkerAsync("#multiadd#" + add_device_window.user_input + "#");
+                start_worker_on_main_tab("#multiadd#" + add_device_window.user_input + "#");
             }
         }
 
