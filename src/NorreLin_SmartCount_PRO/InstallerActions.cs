@@ -73,24 +73,41 @@ namespace NorreLin_SmartCount_PRO
             targetdir = Path.GetDirectoryName(Context.Parameters["targetdir"]);
             try
             {
-
-                Log("Adding modify rights for " + targetdir);
-
-                DirectorySecurity sec = Directory.GetAccessControl(targetdir, AccessControlSections.Access);
-
                 const string NullSid = "S-1-0-0";              
                 SecurityIdentifier users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, new SecurityIdentifier(NullSid));
-                
 
-                FileSystemAccessRule accessObject = new FileSystemAccessRule(users, FileSystemRights.Modify, InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow);
-                sec.AddAccessRule(accessObject);
+                // Users may change the program's data only: config.ini and the data folders. The
+                // program folder itself keeps its read-only rights, since the scheduler runs its
+                // binaries as SYSTEM. config.ini is created empty so that it can carry the rights;
+                // the program takes an empty config.ini for a first start.
+                string config_file = Path.Combine(targetdir, "config.ini");
+                Log("Adding modify rights for " + config_file);
+                if (!File.Exists(config_file))
+                {
+                    File.WriteAllText(config_file, "");
+                }
+                FileSecurity config_sec = File.GetAccessControl(config_file);
+                config_sec.AddAccessRule(new FileSystemAccessRule(users, FileSystemRights.Modify, AccessControlType.Allow));
+                File.SetAccessControl(config_file, config_sec);
+
+                foreach (string data_dir in new string[] { "log", "tasks", "database", "reports", "eml", "smtp_retry", "temp" })
+                {
+                    string data_path = Path.Combine(targetdir, data_dir);
+                    Log("Adding modify rights for " + data_path);
+                    Directory.CreateDirectory(data_path);
+
+                    DirectorySecurity sec = Directory.GetAccessControl(data_path, AccessControlSections.Access);
+
+                    FileSystemAccessRule accessObject = new FileSystemAccessRule(users, FileSystemRights.Modify, InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow);
+                    sec.AddAccessRule(accessObject);
 
 
-                FileSystemAccessRule accessContainer = new FileSystemAccessRule(users, FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
-                sec.AddAccessRule(accessContainer);
+                    FileSystemAccessRule accessContainer = new FileSystemAccessRule(users, FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
+                    sec.AddAccessRule(accessContainer);
 
 
-                Directory.SetAccessControl(targetdir, sec);
+                    Directory.SetAccessControl(data_path, sec);
+                }
 
                 Log("Rights added.");
 

@@ -171,8 +171,10 @@ namespace NorreLin_SmartCount_PRO
         private void stop_worker(object sender, RoutedEventArgs e)
         {
             // CancelAsync only requests cancellation; the worker may keep running, and the
-            // completed handler runs later and resets the controls again.
+            // completed handler resets the controls once it has ended. Until then they stay
+            // locked, since a start on the busy worker would throw.
             main_worker.CancelAsync();
+            if (main_worker.IsBusy) { return; }
             // The start button is only re-enabled when a task is still selected; scans clear the
             // selection, so after stopping one the user has to pick a task again.
             if (combo_main_tasklist.SelectedItem != null) { bt_start_worker.IsEnabled = true; }
@@ -198,12 +200,17 @@ namespace NorreLin_SmartCount_PRO
                 lv_devicelist.IsEnabled = true;
 
             }
-            // Runs whether or not the worker has really stopped yet.
             update_device_list("", "");
         }
 
         private void main_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // An exception that left DoWork is shown and logged, not taken for a finished run.
+            if (e.Error != null)
+            {
+                main_display.Inlines.Add(new System.Windows.Documents.Run("\r\nFehler bei der Ausführung der Aufgabe! Siehe Log für weitere Infos.") { Foreground = System.Windows.Media.Brushes.Red, FontStyle = System.Windows.FontStyles.Normal, FontWeight = System.Windows.FontWeights.Bold });
+                WriteLog("main_worker failed. exception: " + e.Error.ToString(), log_file, "ERROR");
+            }
             // A non-empty main_worker_exitcode chains another run of the same worker with that
             // value as its argument; RunWorkerAsync is allowed here because the previous run has
             // already completed. The controls stay locked until a run ends with an empty exit

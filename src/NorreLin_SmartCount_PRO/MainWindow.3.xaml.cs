@@ -374,12 +374,13 @@ namespace NorreLin_SmartCount_PRO
                 // may appear more than once if the sources overlap.
                 System.Collections.ArrayList scan_ips = new System.Collections.ArrayList();
                 // Quick scan takes the addresses from the device list currently shown. With an
-                // empty list it falls back to a full scan, handled in the next block.
+                // empty list it falls back to a full scan, handled in the next block. The list
+                // belongs to the UI thread, so it is read through the Dispatcher.
                 if (run_scan == "2")
                 {
-                    if (lv_devicelist.Items.Count > 0)
+                    if (this.Dispatcher.Invoke(() => lv_devicelist.Items.Count) > 0)
                     {
-                        foreach (devicelist_item item in lv_devicelist.Items)
+                        foreach (devicelist_item item in this.Dispatcher.Invoke(() => lv_devicelist.Items.Cast<devicelist_item>().ToList()))
                         {
                             scan_ips.Add(item.col_ipaddress.ToString());
                         }
@@ -568,6 +569,13 @@ namespace NorreLin_SmartCount_PRO
                                 {
                                     string add_scan_ip = entry.Split('#')[0];
                                     string[] add_scan_ip_help = add_scan_ip.Split('.');
+                                    // An empty or malformed entry is skipped, so the entries after
+                                    // it are still scanned.
+                                    if (add_scan_ip_help.Length < 4)
+                                    {
+                                        WriteLog("skipped malformed entry in scan-ip-list: " + entry, log_file, "WARNING");
+                                        continue;
+                                    }
                                     string helpnet_octet1 = add_scan_ip_help[0];
                                     string helpnet_octet2 = add_scan_ip_help[1];
                                     string helpnet_octet3 = add_scan_ip_help[2];
@@ -914,31 +922,38 @@ namespace NorreLin_SmartCount_PRO
                     helptable.Columns.Add("9", typeof(string));
                     foreach (string db_file in device_db_files)
                     {
-                        // Line index 2 of a device file holds type, serial, IP, host name and a
-                        // field used as the IP suffix; the last line holds the scan time and four
-                        // counters.
-                        string[] device_info_helper1 = System.IO.File.ReadLines(db_dir + "\\" + db_file).ElementAtOrDefault(2).Split(';');
-                        string[] device_info_helper2 = System.IO.File.ReadLines(db_dir + "\\" + db_file).Last().Split(';');
-                        string[] helpip = device_info_helper1[3].Split('.');
-                        helpip[0] = (int.Parse(helpip[0])).ToString("D3");
-                        helpip[1] = (int.Parse(helpip[1])).ToString("D3");
-                        helpip[2] = (int.Parse(helpip[2])).ToString("D3");
-                        helpip[3] = (int.Parse(helpip[3])).ToString("D3");
-                        string helpip_fix = string.Join(".", helpip);
-                        // Rows are added until the first file that cannot be read or parsed; that
-                        // file and all after it are left out of the report.
-                        helptable.Rows.Add(new object[]{
-                            device_info_helper1[1],
-                            device_info_helper1[2],
-                            helpip_fix,
-                            device_info_helper1[4],
-                            device_info_helper2[0],
-                            int.Parse(device_info_helper2[1]),
-                            int.Parse(device_info_helper2[2]),
-                            int.Parse(device_info_helper2[3]),
-                            int.Parse(device_info_helper2[4]),
-                            device_info_helper1[5]
-                        });
+                        try
+                        {
+                            // Line index 2 of a device file holds type, serial, IP, host name and a
+                            // field used as the IP suffix; the last line holds the scan time and four
+                            // counters.
+                            string[] device_info_helper1 = System.IO.File.ReadLines(db_dir + "\\" + db_file).ElementAtOrDefault(2).Split(';');
+                            string[] device_info_helper2 = System.IO.File.ReadLines(db_dir + "\\" + db_file).Last().Split(';');
+                            string[] helpip = device_info_helper1[3].Split('.');
+                            helpip[0] = (int.Parse(helpip[0])).ToString("D3");
+                            helpip[1] = (int.Parse(helpip[1])).ToString("D3");
+                            helpip[2] = (int.Parse(helpip[2])).ToString("D3");
+                            helpip[3] = (int.Parse(helpip[3])).ToString("D3");
+                            string helpip_fix = string.Join(".", helpip);
+                            // A file that cannot be read or parsed is logged and left out of the
+                            // report; the files after it are still added.
+                            helptable.Rows.Add(new object[]{
+                                device_info_helper1[1],
+                                device_info_helper1[2],
+                                helpip_fix,
+                                device_info_helper1[4],
+                                device_info_helper2[0],
+                                int.Parse(device_info_helper2[1]),
+                                int.Parse(device_info_helper2[2]),
+                                int.Parse(device_info_helper2[3]),
+                                int.Parse(device_info_helper2[4]),
+                                device_info_helper1[5]
+                            });
+                        }
+                        catch (Exception ex)
+                        {
+                            WriteLog("error creating table data for " + db_file + ". exception: " + ex.ToString(), log_file, "ERROR");
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -1008,7 +1023,7 @@ namespace NorreLin_SmartCount_PRO
                         {
                             try
                             {
-                                DateTime helpdate1 = DateTime.Parse(entry[4].ToString());
+                                DateTime helpdate1 = DateTime.ParseExact(entry[4].ToString(), "dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture);
                                 TimeSpan helpdate2 = DateTime.Now - helpdate1;
                                 string highlightvalue = "";
                                 // highlight_old_mfps is a number of days; "0" turns it off. Every

@@ -342,12 +342,19 @@ namespace NorreLin_SmartCount_PRO
                     }
                     catch (Exception err)
                     {
-                        // Disconnect is also called after a failed connect, so an error here
-                        // escapes to the outer catch. The original send error is then replaced by
-                        // "internal security error".
-                        smtpClient.Disconnect(true);
+                        // The send error is kept and logged first. Disconnect is also called after
+                        // a failed connect or a dropped connection, where it can throw itself;
+                        // that error must not replace the send error.
                         smtp_err_catch = err.Message.ToString();
                         WriteLog("error sending mail. exception: " + smtp_err_catch, this.log_file, "WARNING");
+                        try
+                        {
+                            smtpClient.Disconnect(true);
+                        }
+                        catch
+                        {
+                            ;
+                        }
                     }
 
                     // An empty string means the mail was sent. Any other text is the error
@@ -623,12 +630,8 @@ namespace NorreLin_SmartCount_PRO
             {
                 // The whole file is rewritten from the fields, so every setting must be loaded
                 // before this is called, or it is saved empty. The version is always stamped to
-                // generate_config_ver.
-                if (File.Exists(config_file))
-                {
-                    File.Delete(config_file);
-                }
-
+                // generate_config_ver. The file is overwritten in place: users may change
+                // config.ini but may not create files in the program folder.
                 config_version = generate_config_ver;
 
                 File.WriteAllText(config_file,

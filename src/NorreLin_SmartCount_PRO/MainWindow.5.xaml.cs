@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -105,9 +106,9 @@ namespace NorreLin_SmartCount_PRO
                                 // Rotation 0 reports once a year, in the chosen month only.
                                 month_string = task_month_input.ToString("D2"); break;
                             case "1":
-                                month_string = task_month_input.ToString("D2") + "," + DateTime.Parse("01." + task_month_input.ToString("D2") + ".2023").AddMonths(6).ToString("MM"); break;
+                                month_string = task_month_input.ToString("D2") + "," + DateTime.ParseExact("01." + task_month_input.ToString("D2") + ".2023", "dd.MM.yyyy", CultureInfo.InvariantCulture).AddMonths(6).ToString("MM"); break;
                             case "2":
-                                month_string = task_month_input.ToString("D2") + "," + DateTime.Parse("01." + task_month_input.ToString("D2") + ".2023").AddMonths(3).ToString("MM") + "," + DateTime.Parse("01." + task_month_input.ToString("D2") + ".2023").AddMonths(6).ToString("MM") + "," + DateTime.Parse("01." + task_month_input.ToString("D2") + ".2023").AddMonths(9).ToString("MM"); break;
+                                month_string = task_month_input.ToString("D2") + "," + DateTime.ParseExact("01." + task_month_input.ToString("D2") + ".2023", "dd.MM.yyyy", CultureInfo.InvariantCulture).AddMonths(3).ToString("MM") + "," + DateTime.ParseExact("01." + task_month_input.ToString("D2") + ".2023", "dd.MM.yyyy", CultureInfo.InvariantCulture).AddMonths(6).ToString("MM") + "," + DateTime.ParseExact("01." + task_month_input.ToString("D2") + ".2023", "dd.MM.yyyy", CultureInfo.InvariantCulture).AddMonths(9).ToString("MM"); break;
                             case "3":
                                 month_string = "01,02,03,04,05,06,07,08,09,10,11,12"; break;
                         }
@@ -197,14 +198,15 @@ namespace NorreLin_SmartCount_PRO
 
                     // delete current schedule and config
                     delete_schtask("all_tasks", false);
-                    // delete whole config folder
-                    if (Directory.Exists(task_dir)) { Directory.Delete(task_dir, true); }
+                    // empty the config folder; users may change its files but may not create
+                    // folders in the program folder, so the folder itself stays
+                    if (Directory.Exists(task_dir)) { foreach (string old_task_file in Directory.GetFiles(task_dir)) { File.Delete(old_task_file); } }
                     // recreate config folder
                     Directory.CreateDirectory(task_dir);
 
                     // counter update task
                     string update_task_name_tmp = task_dir + "\\MFP-Daten_aktualisieren.tsk";
-                    // The config folder was deleted and recreated just above, after the scheduled
+                    // The config folder was emptied just above, after the scheduled
                     // tasks were removed, so no .tsk file from an earlier setup survives. Every
                     // task below is written into an empty folder.
                     if (File.Exists(update_task_name_tmp)) { File.Delete(update_task_name_tmp); }

@@ -129,16 +129,18 @@ namespace NorreLin_SmartCount_PRO
                     added_tasks.Add(task_string);
 
 
+                    // SCHTASKS exits with 0 on success whatever the display language, so the
+                    // batch then appends "ERFOLG" to the output that is checked below.
                     if (forced_as_system == "0")
                     {
-                        BatchStreamWriter.WriteLine("SCHTASKS.exe /Create /XML \"" + xml_file_path + "\" /tn \"" + prod_name + " - " + task_string + "\" /f 1> \"" + temp_dir + "\\shell_output_" + task_string + ".txt\"");
+                        BatchStreamWriter.WriteLine("SCHTASKS.exe /Create /XML \"" + xml_file_path + "\" /tn \"" + prod_name + " - " + task_string + "\" /f 1> \"" + temp_dir + "\\shell_output_" + task_string + ".txt\" && echo ERFOLG>> \"" + temp_dir + "\\shell_output_" + task_string + ".txt\"");
                     }
                     else
                     {
                         // The scheduler task is registered under prod_name alone and as SYSTEM.
                         // Once it is in the list, the whole batch is run elevated, including every
                         // other task in it.
-                        BatchStreamWriter.WriteLine("SCHTASKS.exe /Create /XML \"" + xml_file_path + "\" /ru \"SYSTEM\" /rp /tn \"" + prod_name + "\" /f 1> \"" + temp_dir + "\\shell_output_" + task_string + ".txt\"");
+                        BatchStreamWriter.WriteLine("SCHTASKS.exe /Create /XML \"" + xml_file_path + "\" /ru \"SYSTEM\" /rp /tn \"" + prod_name + "\" /f 1> \"" + temp_dir + "\\shell_output_" + task_string + ".txt\" && echo ERFOLG>> \"" + temp_dir + "\\shell_output_" + task_string + ".txt\"");
                         psi.Verb = "runas";
                     }
 
@@ -310,9 +312,8 @@ namespace NorreLin_SmartCount_PRO
 
                             // check if ERFOLG in return - if yes, delete the xml file, if not, rename the task file inside the tasks directory
                             task_resp += "\r\n" + schtask_add_result;
-                            // Success is detected only by the text "ERFOLG" in the German SCHTASKS
-                            // output. On other display languages every result goes down the
-                            // failure branch, and non-scheduler task files get renamed.
+                            // "ERFOLG" stands in the output after every SCHTASKS run that exited
+                            // with 0 (see the batch lines above), on any display language.
                             if (schtask_add_result.Contains("ERFOLG"))
                             {
                                 if (task.ToString() != "$SCHEDULER$")
@@ -726,46 +727,53 @@ namespace NorreLin_SmartCount_PRO
                     {
                         foreach (FileInfo file in db_files.GetFiles())
                         {
-                            // db_maint is parsed again for every file. A non-numeric value throws
-                            // into the inner catch and stops the loop.
-                            double db_file_maint = System.Convert.ToDouble(db_maint);
-                            string archive_dir = db_folder + "\\archive";
-
-                            IEnumerable<string> db_lines = File.ReadLines(db_folder + "\\" + file.Name);
-                            // Last() throws on an empty file, which aborts maintenance of all
-                            // remaining files in the folder as well.
-                            string db_lastline = db_lines.Last<string>();
-
-                            string[] db_contents = db_lastline.Split(new Char[] { ';' });
-                            // The first ';' field of the last line must parse as a date in the
-                            // current culture; otherwise the inner catch ends the loop.
-                            DateTime db_log_ts = DateTime.Parse(db_contents[0].ToString());
-
-                            double toddiff = (DateTime.Now - db_log_ts).TotalDays;
-
-                            // A non-short-circuit | is used here. Both sides are plain bools, so
-                            // the result is the same as with ||.
-                            if (toddiff > db_file_maint | force_maint == true)
+                            try
                             {
-                                if (!Directory.Exists(archive_dir))
-                                {
-                                    Directory.CreateDirectory(archive_dir);
-                                }
+                                // db_maint is parsed again for every file. A non-numeric value throws
+                                // into the catch of each file.
+                                double db_file_maint = System.Convert.ToDouble(db_maint);
+                                string archive_dir = db_folder + "\\archive";
 
-                                if (File.Exists(archive_dir + "\\" + file.Name))
-                                {
-                                    // A name clash gets a prefix such as
-                                    // "(new-2024-05-01_13-45-00)data.csv", so the existing archive
-                                    // copy is not overwritten.
-                                    File.Move(db_folder + "\\" + file.Name, archive_dir + "\\" + "(new-" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ")" + file.Name);
-                                }
-                                else
-                                {
-                                    File.Move(db_folder + "\\" + file.Name, archive_dir + "\\" + file.Name);
-                                }
+                                IEnumerable<string> db_lines = File.ReadLines(db_folder + "\\" + file.Name);
+                                // Last() throws on an empty file; that file is logged and skipped,
+                                // and the remaining files in the folder are still maintained.
+                                string db_lastline = db_lines.Last<string>();
 
-                                maint_done = true;
-                                WriteLog("db maintenance enabled. moved file to archive: " + file.Name, log_file, "INFO");
+                                string[] db_contents = db_lastline.Split(new Char[] { ';' });
+                                // The first ';' field of the last line must be the scan time as
+                                // update_db_file writes it; otherwise the file is logged and skipped.
+                                DateTime db_log_ts = DateTime.ParseExact(db_contents[0].ToString(), "dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture);
+
+                                double toddiff = (DateTime.Now - db_log_ts).TotalDays;
+
+                                // A non-short-circuit | is used here. Both sides are plain bools, so
+                                // the result is the same as with ||.
+                                if (toddiff > db_file_maint | force_maint == true)
+                                {
+                                    if (!Directory.Exists(archive_dir))
+                                    {
+                                        Directory.CreateDirectory(archive_dir);
+                                    }
+
+                                    if (File.Exists(archive_dir + "\\" + file.Name))
+                                    {
+                                        // A name clash gets a prefix such as
+                                        // "(new-2024-05-01_13-45-00)data.csv", so the existing archive
+                                        // copy is not overwritten.
+                                        File.Move(db_folder + "\\" + file.Name, archive_dir + "\\" + "(new-" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ")" + file.Name);
+                                    }
+                                    else
+                                    {
+                                        File.Move(db_folder + "\\" + file.Name, archive_dir + "\\" + file.Name);
+                                    }
+
+                                    maint_done = true;
+                                    WriteLog("db maintenance enabled. moved file to archive: " + file.Name, log_file, "INFO");
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                WriteLog("error running db maintenance on " + file.Name + ". exception: " + e.ToString(), log_file, "ERROR");
                             }
                         }
                     }

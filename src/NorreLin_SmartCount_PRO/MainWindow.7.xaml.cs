@@ -48,8 +48,9 @@ namespace NorreLin_SmartCount_PRO
             // The Core build of PDFsharp takes "Courier" of the reports from C:\Windows\Fonts.
             PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
 
-            // Defaults first, so a key missing from an older config file keeps its default.
-            bool first_start = !File.Exists(config_file);
+            // Defaults first, so a key missing from an older config file keeps its default. The
+            // setup leaves an empty config.ini that carries the users' rights.
+            bool first_start = !File.Exists(config_file) || new FileInfo(config_file).Length == 0;
             app_key = "";
             scheduler_active = "0";
             scheduler_activated = "";
@@ -458,7 +459,7 @@ namespace NorreLin_SmartCount_PRO
                     try
                     {
                         string[] device_info = File.ReadLines(db_file.FullName).ElementAtOrDefault(2).Split(';');
-                        DateTime last_scan = DateTime.Parse(File.ReadLines(db_file.FullName).Last().Split(';')[0]);
+                        DateTime last_scan = DateTime.ParseExact(File.ReadLines(db_file.FullName).Last().Split(';')[0], "dd.MM.yyyy HH:mm", CultureInfo.CurrentCulture);
                         // Same rule as the report: older than highlight_old_mfps days, "0" is off.
                         string old_data = ((DateTime.Now - last_scan).TotalDays > int.Parse(highlight_old_mfps) && highlight_old_mfps != "0") ? "1" : "0";
                         dt_devices.Rows.Add(device_info[4], device_info[1], device_info[2], device_info[3], device_info[5], old_data, device_info[8] == "1", device_info[8] != "-1");

@@ -88,12 +88,16 @@ namespace NorreLin_SmartCount_PRO
         }
 
         /// <summary>
-        /// Only resets the buttons. The background worker keeps running.
+        /// Only resets the buttons. The background worker keeps running, so the run button comes
+        /// back only once it has completed; a run on the busy worker would throw.
         /// </summary>
         private void stop_worker(object sender, RoutedEventArgs e)
         {
-            bt_run.IsEnabled = true;
-            bt_run.Content = "Abfrage starten";
+            if (!snmp_worker.IsBusy)
+            {
+                bt_run.IsEnabled = true;
+                bt_run.Content = "Abfrage starten";
+            }
             
             if (lv_snmplist.Items.Count > 0)
             {
@@ -109,6 +113,13 @@ namespace NorreLin_SmartCount_PRO
         {
             bt_run.IsEnabled = true;
             bt_run.Content = "Abfrage starten";
+
+            // An exception that left DoWork, e.g. from the ping of an address that is no valid
+            // IPv4 address, is shown like any other query error.
+            if (e.Error != null)
+            {
+                System.Windows.MessageBox.Show("Fehler beim Abruf der Daten. Ausnahme:\r\n" + e.Error.ToString(), "Fehler", System.Windows.MessageBoxButton.OK, MessageBoxImage.Error);
+            }
 
             if (lv_snmplist.Items.Count > 0)
             {
@@ -151,7 +162,7 @@ namespace NorreLin_SmartCount_PRO
             
             // A printer that does not answer a ping is reported as unreachable and no SNMP query
             // is made, even if it would answer SNMP.
-            Ping ping_printer = new Ping();
+            using Ping ping_printer = new Ping();
             PingReply pingReply = ping_printer.Send(printer_ip);
 
             if (pingReply.Status == IPStatus.Success)
@@ -293,6 +304,12 @@ namespace NorreLin_SmartCount_PRO
             col_desc.HeaderTemplate = null;
             col_oid.HeaderTemplate = null;
             col_value.HeaderTemplate = null;
+
+            // Before the first query there is no view yet to sort or show.
+            if (dv_list == null)
+            {
+                return;
+            }
 
             if (!string.IsNullOrEmpty(sort_by))
             {
