@@ -576,7 +576,7 @@ namespace NorreLin_SmartCount_PRO
                 }
                 // The day accepts two digits from 00 to 31. Only a two-digit form passes, so "5"
                 // is rejected and "05" is accepted.
-                Match checkDay = Regex.Match(tb_sched_day.Text, (@"^(0[0-9]|[1-2][0-9]|3[0-1])$"));
+                Match checkDay = Regex.Match(tb_sched_day.Text, (@"^(0[1-9]|[1-2][0-9]|3[0-1])$"));
                 if (cb_cycle_month.IsChecked == true && (String.IsNullOrEmpty(tb_sched_day.Text) || !checkDay.Success))
                 {
                     exit = true;
@@ -1011,8 +1011,12 @@ namespace NorreLin_SmartCount_PRO
         // -----------------------------
         public static void WriteLog(string str_log, string log_file, string log_level)
         {
-            // The log folder is created if it is missing. With an empty log_file path, FileInfo
-            // throws and the caller's catch gets the exception.
+            // The log folder is created if it is missing. An empty log_file (no log found when
+            // the dialog opened) writes nothing, so the callers' catch blocks cannot throw.
+            if (string.IsNullOrEmpty(log_file))
+            {
+                return;
+            }
             FileInfo f = new FileInfo(log_file);
             DirectoryInfo d = new DirectoryInfo(f.DirectoryName);
             if (!d.Exists) d.Create();

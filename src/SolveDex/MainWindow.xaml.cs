@@ -99,8 +99,8 @@ namespace NorreLin_SmartCount_PRO
             string replace_counter_other7 = "0";
             string replace_counter_other8 = "0";
             string replace_counter_other9 = "0";
-            // Replacement counts written to the header. They are only set to the old header count
-            // + 1 when a refill is detected in this scan, so they stay 0 otherwise.
+            // Replacement counts written to the header. An existing file's header counts are taken
+            // over, and a refill detected in this scan raises that supply's count by one.
             int rc_black = 0;
             int rc_cyan = 0;
             int rc_magenta = 0;
@@ -541,14 +541,15 @@ namespace NorreLin_SmartCount_PRO
                                 manuf_adminpage = "TOSHIBA OEM Color MFP (305CS)";
                                 int ret_temp = 0;
                                 string snmp_oid = "";
-                                // Entries 1..49 are summed onto scn_counter. It starts at -1
-                                // unless set earlier, so the total comes out one lower. A missing
-                                // entry aborts the loop through the catch and keeps a partial sum.
+                                // Entries 1..49 are summed onto scn_counter. Its -1 "not
+                                // available" marker is not added in: the sum starts at the first
+                                // entry read. A missing entry aborts the loop through the catch
+                                // and keeps a partial sum.
                                 for (int i = 1; i < 50; i++)
                                 {
                                     snmp_oid = ".1.3.6.1.4.1.641.6.4.3.1.1.4.1." + i;
                                     ret_temp = (int)SNMP.Get(snmp_oid);
-                                    scn_counter += ret_temp;
+                                    scn_counter = Math.Max(scn_counter, 0) + ret_temp;
                                 }
                                 SNMP.Close();
                             }
@@ -607,7 +608,7 @@ namespace NorreLin_SmartCount_PRO
                                 {
                                     snmp_oid = ".1.3.6.1.4.1.641.6.4.3.1.1.4.1." + i;
                                     ret_temp = (int)SNMP.Get(snmp_oid);
-                                    scn_counter += ret_temp;
+                                    scn_counter = Math.Max(scn_counter, 0) + ret_temp;
                                 }
                                 SNMP.Close();
                             }
@@ -1064,6 +1065,22 @@ namespace NorreLin_SmartCount_PRO
                                 int notify_other7 = int.Parse(header_line[20]);
                                 int notify_other8 = int.Parse(header_line[21]);
                                 int notify_other9 = int.Parse(header_line[22]);
+
+                                // A header rewrite keeps the stored replacement counts.
+                                rc_black = notify_black;
+                                rc_cyan = notify_cyan;
+                                rc_magenta = notify_magenta;
+                                rc_yellow = notify_yellow;
+                                rc_tb = notify_tb;
+                                rc_other1 = notify_other1;
+                                rc_other2 = notify_other2;
+                                rc_other3 = notify_other3;
+                                rc_other4 = notify_other4;
+                                rc_other5 = notify_other5;
+                                rc_other6 = notify_other6;
+                                rc_other7 = notify_other7;
+                                rc_other8 = notify_other8;
+                                rc_other9 = notify_other9;
 
                                 // replace conditions
                                 if (o_black > old_rc_black + 20 && o_black >= 70 && old_rc_black >= 0)
@@ -2092,25 +2109,28 @@ namespace NorreLin_SmartCount_PRO
                             }
                             // execute loop if necessary (max 1000 cost centers) / name 00000 results in end of loop
                             o_dept_name = "";
-                            p_counter_print = 0;
-                            p_counter_copy = 0;
-                            p_counter_fax = 0;
-                            p_counter_scan = 0;
-                            p_counter_other1 = 0;
-                            p_counter_other2 = 0;
-                            p_counter_other3 = 0;
-                            p_counter_other4 = 0;
-                            scn_counter_scan = 0;
-                            scn_counter_fax = 0;
-                            scn_counter_other1 = 0;
-                            scn_counter_other2 = 0;
-                            scn_counter_other3 = 0;
                             // At most 1000 departments are read, and the name "00000" ends the
                             // loop early. An empty name from a failed read is skipped, but the
                             // loop continues.
                             for (int o_line = 1; o_line < 1001; o_line++)
                             {
                                 //read and write department-id to dept_data_file
+
+                                // The counters start at 0 for every department, so a failed read
+                                // never writes the previous department's counts.
+                                p_counter_print = 0;
+                                p_counter_copy = 0;
+                                p_counter_fax = 0;
+                                p_counter_scan = 0;
+                                p_counter_other1 = 0;
+                                p_counter_other2 = 0;
+                                p_counter_other3 = 0;
+                                p_counter_other4 = 0;
+                                scn_counter_scan = 0;
+                                scn_counter_fax = 0;
+                                scn_counter_other1 = 0;
+                                scn_counter_other2 = 0;
+                                scn_counter_other3 = 0;
 
                                 // read department-name
                                 o_dept_name = "";

@@ -28,7 +28,7 @@ namespace NorreLin_SmartCount_PRO
             {
                 // Picks the newest *.log file under .\log by last write time. If the folder is
                 // missing or has no .log file, First() throws, log_file stays empty and later
-                // WriteLog calls go to a path that is not a valid file.
+                // WriteLog calls write nothing.
                 log_file = new DirectoryInfo(Directory.GetCurrentDirectory() + @"\log").GetFiles("*.log").OrderByDescending(f => f.LastWriteTime).First().FullName.ToString();
             }
             catch
@@ -262,40 +262,36 @@ namespace NorreLin_SmartCount_PRO
                     MessageBox.Show("Bitte geben Sie eine gültige Ziel-Mailadresse ein (Verbrauchsmaterial).", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                // The alternation is not grouped, so the pattern is "^(.*@.*\..*)" or "()$". The
-                // empty group matches at the end of any string, so this check always succeeds and
-                // the CC field is never rejected.
-                if (!Regex.Match(tb_cc_report.Text, @"^(.*@.*\..*)|()$").Success && (rb_mailmode1.IsChecked == true || rb_mailmode3.IsChecked == true) && cb_send_counter.IsChecked == true)
+                // The CC field may stay empty; otherwise it must hold an address.
+                if (!Regex.Match(tb_cc_report.Text, @"^((.*@.*\..*)|())$").Success && (rb_mailmode1.IsChecked == true || rb_mailmode3.IsChecked == true) && cb_send_counter.IsChecked == true)
                 {
                     form_input_error = true;
                     MessageBox.Show("Bitte geben Sie eine gültige CC-Mailadresse ein (Zählerstände).", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                if (!Regex.Match(tb_cc_notify.Text, @"^(.*@.*\..*)|()$").Success && (rb_mailmode1.IsChecked == true || rb_mailmode3.IsChecked == true) && cb_order_supply.IsChecked == true)
+                if (!Regex.Match(tb_cc_notify.Text, @"^((.*@.*\..*)|())$").Success && (rb_mailmode1.IsChecked == true || rb_mailmode3.IsChecked == true) && cb_order_supply.IsChecked == true)
                 {
                     form_input_error = true;
                     MessageBox.Show("Bitte geben Sie eine gültige CC-Mailadresse ein (Verbrauchsmaterial).", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                // The pattern is not anchored, so any text that contains a valid HH:MM passes. For
-                // example, "x12:30y" passes.
-                if (!Regex.Match(tb_time.Text, @"(0[0-9]|1[0-9]|2[0-3]):[0-5][0-9]").Success && cb_send_counter.IsChecked == true)
+                // The whole text must be a valid HH:MM.
+                if (!Regex.Match(tb_time.Text, @"^(0[0-9]|1[0-9]|2[0-3]):[0-5][0-9]$").Success && cb_send_counter.IsChecked == true)
                 {
                     form_input_error = true;
                     MessageBox.Show("Bitte geben Sie eine gültige Uhrzeit ein (HH:MM).", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                // Because of the alternation, "^[0-2][0-9]" or "3[0-1]$" is enough to match. "00"
-                // and "29x" pass, and so does "31" anywhere at the end of the text.
-                if (!Regex.Match(tb_day.Text, @"^([0-2][0-9])|(3[0-1])$").Success && cb_send_counter.IsChecked == true)
+                // The whole text must be a day from 01 to 31.
+                if (!Regex.Match(tb_day.Text, @"^((0[1-9])|([1-2][0-9])|(3[0-1]))$").Success && cb_send_counter.IsChecked == true)
                 {
                     form_input_error = true;
                     MessageBox.Show("Bitte geben Sie einen gültigen Tag ein (DD).", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
                 // An empty additional date is allowed. Otherwise the date must be DD.MM.YYYY with
-                // a year from 2020 to 2099. The pattern accepts day 00 and month 00.
-                if (!Regex.Match(tb_add_date.Text, @"^(([0-2][0-9])|(3[0-1]))\.((0[0-9])|(1[0-2]))\.(20[2-9][0-9])$").Success && !String.IsNullOrEmpty(tb_add_date.Text) && cb_send_counter.IsChecked == true)
+                // a day from 01, a month from 01 to 12 and a year from 2020 to 2099.
+                if (!Regex.Match(tb_add_date.Text, @"^((0[1-9])|([1-2][0-9])|(3[0-1]))\.((0[1-9])|(1[0-2]))\.(20[2-9][0-9])$").Success && !String.IsNullOrEmpty(tb_add_date.Text) && cb_send_counter.IsChecked == true)
                 {
                     form_input_error = true;
                     MessageBox.Show("Bitte geben Sie ein gültiges Datum ein (DD.MM.YYYY).", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -769,10 +765,14 @@ namespace NorreLin_SmartCount_PRO
 
         /// <summary>
         /// Appends one line, for example "2024-01-31 09.05.00: INFO - text". An empty log_file
-        /// throws from the FileInfo constructor.
+        /// (no log found when the dialog opened) writes nothing.
         /// </summary>
         public static void WriteLog(string str_log, string log_file, string log_level)
         {
+            if (string.IsNullOrEmpty(log_file))
+            {
+                return;
+            }
             FileInfo logFileInfo = new FileInfo(log_file);
             DirectoryInfo logDirInfo = new DirectoryInfo(logFileInfo.DirectoryName);
 
