@@ -12,7 +12,7 @@ using MailKit.Security;
 namespace NorreLin_SmartCount_PRO
 {
     /// <summary>
-    /// Interaction logic for setupassistent.xaml
+    /// Interaction logic for SetupAssistent.xaml
     /// </summary>
     public partial class SetupAssistent
     {
