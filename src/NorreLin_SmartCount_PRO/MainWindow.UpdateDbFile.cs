@@ -85,20 +85,20 @@ namespace NorreLin_SmartCount_PRO
             string supplyorder_requested = "-1";
             // These are the "ordered" flags per supply in the history row. "1" means an order was
             // mailed and the supply has not yet been seen refilled; it blocks repeat mails.
-            string replace_counter_black = "0";
-            string replace_counter_cyan = "0";
-            string replace_counter_magenta = "0";
-            string replace_counter_yellow = "0";
-            string replace_counter_tb = "0";
-            string replace_counter_other1 = "0";
-            string replace_counter_other2 = "0";
-            string replace_counter_other3 = "0";
-            string replace_counter_other4 = "0";
-            string replace_counter_other5 = "0";
-            string replace_counter_other6 = "0";
-            string replace_counter_other7 = "0";
-            string replace_counter_other8 = "0";
-            string replace_counter_other9 = "0";
+            string supply_ordered_black = "0";
+            string supply_ordered_cyan = "0";
+            string supply_ordered_magenta = "0";
+            string supply_ordered_yellow = "0";
+            string supply_ordered_tb = "0";
+            string supply_ordered_other1 = "0";
+            string supply_ordered_other2 = "0";
+            string supply_ordered_other3 = "0";
+            string supply_ordered_other4 = "0";
+            string supply_ordered_other5 = "0";
+            string supply_ordered_other6 = "0";
+            string supply_ordered_other7 = "0";
+            string supply_ordered_other8 = "0";
+            string supply_ordered_other9 = "0";
             // Replacement counts written to the header. An existing file's header counts are taken
             // over, and a refill detected in this scan raises that supply's count by one.
             int rc_black = 0;
@@ -279,8 +279,6 @@ namespace NorreLin_SmartCount_PRO
                                 {
                                     //continue
                                 }
-                                // This empty statement has no effect.
-                                ;
                                 if (supply_group_found)
                                 {
                                     // correct capacity if required
@@ -438,7 +436,7 @@ namespace NorreLin_SmartCount_PRO
                         }
 
                         // retrieve manufacture-specific data; differentiate toshiba, toshiba-oem, konica minolta, kyocera, ricoh
-                        // dice for toshiba
+                        // probe for toshiba
                         try
                         {
                             SNMP.Open(printer_ip, community, retry, timeout);
@@ -469,8 +467,8 @@ namespace NorreLin_SmartCount_PRO
                             {
                                 for (int i = 1; i < 11; i++)
                                 {
-                                    int o_cmy = (int)SNMP.Get(".1.3.6.1.2.1.43.18.1.1.7.1." + i);
-                                    if (o_cmy == 1107)
+                                    int alert_code = (int)SNMP.Get(".1.3.6.1.2.1.43.18.1.1.7.1." + i);
+                                    if (alert_code == 1107)
                                     {
                                         o_tonerbag = -8;
                                         break;
@@ -640,7 +638,7 @@ namespace NorreLin_SmartCount_PRO
                             }
                         }
 
-                        // dice for konica minolta
+                        // probe for konica minolta
                         if (!detected)
                         {
                             try
@@ -698,7 +696,7 @@ namespace NorreLin_SmartCount_PRO
                             }
                         }
 
-                        // dice for kyocera/utax/triumph adler
+                        // probe for kyocera/utax/triumph adler
                         if (!detected)
                         {
                             try
@@ -740,7 +738,7 @@ namespace NorreLin_SmartCount_PRO
                                 SNMP.Close();
                             }
                         }
-                        // dice for ricoh
+                        // probe for ricoh
                         if (!detected)
                         {
                             try
@@ -794,7 +792,7 @@ namespace NorreLin_SmartCount_PRO
                         }
                     }
 
-                    // dice for mfp-group if present
+                    // look up mfp-group if present
                     try
                     {
                         // Group lookup only runs in scan mode "2" with a configured list.
@@ -811,60 +809,60 @@ namespace NorreLin_SmartCount_PRO
                             // The list format is entries separated by ';', each "address#group".
                             // The first matching entry wins through break, so order in the list
                             // matters.
-                            string[] byte_d = custom_scan_list.Split(Convert.ToChar(";"));
-                            foreach (var byte_e in byte_d)
+                            string[] custom_scan_entries = custom_scan_list.Split(';');
+                            foreach (var custom_scan_entry in custom_scan_entries)
                             {
-                                string nm_scan_add = byte_e.Split(Convert.ToChar("#"))[0];
+                                string nm_scan_add = custom_scan_entry.Split('#')[0];
                                 // An entry without '#' throws here, and the catch aborts the whole
                                 // lookup, leaving group_id empty.
-                                string nm_scan_value = byte_e.Split(Convert.ToChar("#"))[1];
+                                string nm_scan_value = custom_scan_entry.Split('#')[1];
                                 if (!string.IsNullOrEmpty(nm_scan_value))
                                 {
-                                    string[] byte_f = nm_scan_add.Split(Convert.ToChar("."));
-                                    string nm_oct1 = int.Parse(byte_f[0]).ToString("D3");
-                                    string nm_oct2 = int.Parse(byte_f[1]).ToString("D3");
-                                    string nm_oct3 = int.Parse(byte_f[2]).ToString("D3");
+                                    string[] nm_scan_add_octets = nm_scan_add.Split('.');
+                                    string nm_oct1 = int.Parse(nm_scan_add_octets[0]).ToString("D3");
+                                    string nm_oct2 = int.Parse(nm_scan_add_octets[1]).ToString("D3");
+                                    string nm_oct3 = int.Parse(nm_scan_add_octets[2]).ToString("D3");
                                     // Only the first three octets form the prefix for the range,
                                     // list and single-host forms. The fourth part decides the
                                     // form.
-                                    string sc_conv = nm_oct1 + nm_oct2 + nm_oct3;
-                                    string nk_mask = nm_scan_add.Split(Convert.ToChar("."))[3];
+                                    string nm_prefix = nm_oct1 + nm_oct2 + nm_oct3;
+                                    string nm_last_octet = nm_scan_add.Split('.')[3];
                                     // With a '/' suffix, the device's network address for that
                                     // prefix length is compared to the entry's address text, so
                                     // the entry must be written as the exact network address.
-                                    if (nk_mask.Contains(Convert.ToChar("/")))
+                                    if (nm_last_octet.Contains('/'))
                                     {
-                                        string nm_net_add = (get_netaddress(IPAddress.Parse(printer_ip), int.Parse(nk_mask.Split(Convert.ToChar("/"))[1])));
-                                        if (nm_net_add == nm_scan_add.Split(Convert.ToChar("/"))[0])
+                                        string nm_net_add = (get_netaddress(IPAddress.Parse(printer_ip), int.Parse(nm_last_octet.Split('/')[1])));
+                                        if (nm_net_add == nm_scan_add.Split('/')[0])
                                         {
                                             group_id = nm_scan_value;
                                             break;
                                         }
                                     }
-                                    if (nk_mask.Contains(Convert.ToChar("-")))
+                                    if (nm_last_octet.Contains('-'))
                                     {
-                                        string[] ip_range = nk_mask.Split(Convert.ToChar("-"));
+                                        string[] ip_range = nm_last_octet.Split('-');
                                         // A range like "10-20" in the last octet matches hosts
                                         // .010 through .020 within the same first three octets,
                                         // bounds inclusive.
-                                        long min_ip = Convert.ToInt64(sc_conv + (int.Parse(ip_range[0])).ToString("D3"));
-                                        long max_ip = Convert.ToInt64(sc_conv + (int.Parse(ip_range[1])).ToString("D3"));
+                                        long min_ip = Convert.ToInt64(nm_prefix + (int.Parse(ip_range[0])).ToString("D3"));
+                                        long max_ip = Convert.ToInt64(nm_prefix + (int.Parse(ip_range[1])).ToString("D3"));
                                         if (nm_scan >= min_ip && nm_scan <= max_ip)
                                         {
                                             group_id = nm_scan_value;
                                             break;
                                         }
                                     }
-                                    if (nk_mask.Contains(Convert.ToChar(",")))
+                                    if (nm_last_octet.Contains(','))
                                     {
                                         // A list like "5,7,9" in the last octet matches any one of
                                         // those hosts. A non-numeric item throws and aborts the
                                         // whole lookup.
-                                        string[] ip_list = nk_mask.Split(Convert.ToChar(","));
+                                        string[] ip_list = nm_last_octet.Split(',');
                                         bool ip_check = false;
                                         foreach (string ip in ip_list)
                                         {
-                                            if (nm_scan.ToString("D12") == sc_conv + (int.Parse(ip)).ToString("D3"))
+                                            if (nm_scan.ToString("D12") == nm_prefix + (int.Parse(ip)).ToString("D3"))
                                             {
                                                 ip_check = true;
                                                 break;
@@ -877,9 +875,9 @@ namespace NorreLin_SmartCount_PRO
                                         }
                                     }
                                     // With no separator, the last octet must match exactly.
-                                    if (!nk_mask.Contains(Convert.ToChar("-")) && !nk_mask.Contains(Convert.ToChar(",")) && !nk_mask.Contains(Convert.ToChar("/")))
+                                    if (!nm_last_octet.Contains('-') && !nm_last_octet.Contains(',') && !nm_last_octet.Contains('/'))
                                     {
-                                        if (nm_scan.ToString("D12") == sc_conv + (int.Parse(nk_mask)).ToString("D3"))
+                                        if (nm_scan.ToString("D12") == nm_prefix + (int.Parse(nm_last_octet)).ToString("D3"))
                                         {
                                             group_id = nm_scan_value;
                                             break;
@@ -926,11 +924,10 @@ namespace NorreLin_SmartCount_PRO
                             // replace hostname with custom dns entry if configured
                             if (!string.IsNullOrEmpty(override_dnsname))
                             {
-                                string dnstemp = device_hostname;
                                 // "$DNS$" in the override template is replaced with the device
                                 // hostname. A template without it replaces the hostname
                                 // completely.
-                                device_hostname = override_dnsname.Replace("$DNS$", dnstemp);
+                                device_hostname = override_dnsname.Replace("$DNS$", device_hostname);
                             }
 
                             // Automatic order enabling is only decided for devices reporting a
@@ -1003,35 +1000,35 @@ namespace NorreLin_SmartCount_PRO
                                     supplyorder_requested = header_line[8]; // do not change if preset by file
                                 }
 
-                                // check changes on replacecounter
-                                int old_rc_black = int.Parse(first_history_line[5]);
-                                int old_rc_cyan = int.Parse(first_history_line[7]);
-                                int old_rc_magenta = int.Parse(first_history_line[9]);
-                                int old_rc_yellow = int.Parse(first_history_line[11]);
-                                int old_rc_tb = int.Parse(first_history_line[13]);
-                                int old_rc_other1 = int.Parse(first_history_line[15]);
-                                int old_rc_other2 = int.Parse(first_history_line[17]);
-                                int old_rc_other3 = int.Parse(first_history_line[19]);
-                                int old_rc_other4 = int.Parse(first_history_line[21]);
-                                int old_rc_other5 = int.Parse(first_history_line[23]);
-                                int old_rc_other6 = int.Parse(first_history_line[25]);
-                                int old_rc_other7 = int.Parse(first_history_line[27]);
-                                int old_rc_other8 = int.Parse(first_history_line[29]);
-                                int old_rc_other9 = int.Parse(first_history_line[31]);
-                                string old_rclvl_black = first_history_line[6];
-                                string old_rclvl_cyan = first_history_line[8];
-                                string old_rclvl_magenta = first_history_line[10];
-                                string old_rclvl_yellow = first_history_line[12];
-                                string old_rclvl_tb = first_history_line[14];
-                                string old_rclvl_other1 = first_history_line[16];
-                                string old_rclvl_other2 = first_history_line[18];
-                                string old_rclvl_other3 = first_history_line[20];
-                                string old_rclvl_other4 = first_history_line[22];
-                                string old_rclvl_other5 = first_history_line[24];
-                                string old_rclvl_other6 = first_history_line[26];
-                                string old_rclvl_other7 = first_history_line[28];
-                                string old_rclvl_other8 = first_history_line[30];
-                                string old_rclvl_other9 = first_history_line[32];
+                                // levels and ordered flags of the last reading
+                                int old_level_black = int.Parse(first_history_line[5]);
+                                int old_level_cyan = int.Parse(first_history_line[7]);
+                                int old_level_magenta = int.Parse(first_history_line[9]);
+                                int old_level_yellow = int.Parse(first_history_line[11]);
+                                int old_level_tb = int.Parse(first_history_line[13]);
+                                int old_level_other1 = int.Parse(first_history_line[15]);
+                                int old_level_other2 = int.Parse(first_history_line[17]);
+                                int old_level_other3 = int.Parse(first_history_line[19]);
+                                int old_level_other4 = int.Parse(first_history_line[21]);
+                                int old_level_other5 = int.Parse(first_history_line[23]);
+                                int old_level_other6 = int.Parse(first_history_line[25]);
+                                int old_level_other7 = int.Parse(first_history_line[27]);
+                                int old_level_other8 = int.Parse(first_history_line[29]);
+                                int old_level_other9 = int.Parse(first_history_line[31]);
+                                string old_ordered_black = first_history_line[6];
+                                string old_ordered_cyan = first_history_line[8];
+                                string old_ordered_magenta = first_history_line[10];
+                                string old_ordered_yellow = first_history_line[12];
+                                string old_ordered_tb = first_history_line[14];
+                                string old_ordered_other1 = first_history_line[16];
+                                string old_ordered_other2 = first_history_line[18];
+                                string old_ordered_other3 = first_history_line[20];
+                                string old_ordered_other4 = first_history_line[22];
+                                string old_ordered_other5 = first_history_line[24];
+                                string old_ordered_other6 = first_history_line[26];
+                                string old_ordered_other7 = first_history_line[28];
+                                string old_ordered_other8 = first_history_line[30];
+                                string old_ordered_other9 = first_history_line[32];
 
 
                                 // notication values
@@ -1050,55 +1047,55 @@ namespace NorreLin_SmartCount_PRO
                                 bool notify_c_other8 = false;
                                 bool notify_c_other9 = false;
 
-                                // old values for notification
-                                int notify_black = int.Parse(header_line[9]);
-                                int notify_cyan = int.Parse(header_line[10]);
-                                int notify_magenta = int.Parse(header_line[11]);
-                                int notify_yellow = int.Parse(header_line[12]);
-                                int notify_tb = int.Parse(header_line[13]);
-                                int notify_other1 = int.Parse(header_line[14]);
-                                int notify_other2 = int.Parse(header_line[15]);
-                                int notify_other3 = int.Parse(header_line[16]);
-                                int notify_other4 = int.Parse(header_line[17]);
-                                int notify_other5 = int.Parse(header_line[18]);
-                                int notify_other6 = int.Parse(header_line[19]);
-                                int notify_other7 = int.Parse(header_line[20]);
-                                int notify_other8 = int.Parse(header_line[21]);
-                                int notify_other9 = int.Parse(header_line[22]);
+                                // used-supplies counts stored in the header
+                                int used_supplies_black = int.Parse(header_line[9]);
+                                int used_supplies_cyan = int.Parse(header_line[10]);
+                                int used_supplies_magenta = int.Parse(header_line[11]);
+                                int used_supplies_yellow = int.Parse(header_line[12]);
+                                int used_supplies_tb = int.Parse(header_line[13]);
+                                int used_supplies_other1 = int.Parse(header_line[14]);
+                                int used_supplies_other2 = int.Parse(header_line[15]);
+                                int used_supplies_other3 = int.Parse(header_line[16]);
+                                int used_supplies_other4 = int.Parse(header_line[17]);
+                                int used_supplies_other5 = int.Parse(header_line[18]);
+                                int used_supplies_other6 = int.Parse(header_line[19]);
+                                int used_supplies_other7 = int.Parse(header_line[20]);
+                                int used_supplies_other8 = int.Parse(header_line[21]);
+                                int used_supplies_other9 = int.Parse(header_line[22]);
 
                                 // A header rewrite keeps the stored replacement counts.
-                                rc_black = notify_black;
-                                rc_cyan = notify_cyan;
-                                rc_magenta = notify_magenta;
-                                rc_yellow = notify_yellow;
-                                rc_tb = notify_tb;
-                                rc_other1 = notify_other1;
-                                rc_other2 = notify_other2;
-                                rc_other3 = notify_other3;
-                                rc_other4 = notify_other4;
-                                rc_other5 = notify_other5;
-                                rc_other6 = notify_other6;
-                                rc_other7 = notify_other7;
-                                rc_other8 = notify_other8;
-                                rc_other9 = notify_other9;
+                                rc_black = used_supplies_black;
+                                rc_cyan = used_supplies_cyan;
+                                rc_magenta = used_supplies_magenta;
+                                rc_yellow = used_supplies_yellow;
+                                rc_tb = used_supplies_tb;
+                                rc_other1 = used_supplies_other1;
+                                rc_other2 = used_supplies_other2;
+                                rc_other3 = used_supplies_other3;
+                                rc_other4 = used_supplies_other4;
+                                rc_other5 = used_supplies_other5;
+                                rc_other6 = used_supplies_other6;
+                                rc_other7 = used_supplies_other7;
+                                rc_other8 = used_supplies_other8;
+                                rc_other9 = used_supplies_other9;
 
                                 // replace conditions
-                                if (o_black > old_rc_black + 20 && o_black >= 70 && old_rc_black >= 0)
+                                if (o_black > old_level_black + 20 && o_black >= 70 && old_level_black >= 0)
                                 {
-                                    rc_black = notify_black + 1;
+                                    rc_black = used_supplies_black + 1;
                                     config_renew = true;
                                 }
                                 // Once ordered, the flag only clears when the level reaches 70 or
                                 // more. Until then no new mail goes out for this supply.
-                                if (old_rclvl_black == "1")
+                                if (old_ordered_black == "1")
                                 {
                                     if (o_black >= 70)
                                     {
-                                        replace_counter_black = "0";
+                                        supply_ordered_black = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_black = "1";
+                                        supply_ordered_black = "1";
                                     }
                                 }
                                 else
@@ -1111,20 +1108,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_black = true;
                                     }
                                 }
-                                if (o_cyan > old_rc_cyan + 20 && o_cyan >= 70 && old_rc_cyan >= 0)
+                                if (o_cyan > old_level_cyan + 20 && o_cyan >= 70 && old_level_cyan >= 0)
                                 {
-                                    rc_cyan = notify_cyan + 1;
+                                    rc_cyan = used_supplies_cyan + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_cyan == "1")
+                                if (old_ordered_cyan == "1")
                                 {
                                     if (o_cyan >= 70)
                                     {
-                                        replace_counter_cyan = "0";
+                                        supply_ordered_cyan = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_cyan = "1";
+                                        supply_ordered_cyan = "1";
                                     }
                                 }
                                 else
@@ -1134,20 +1131,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_cyan = true;
                                     }
                                 }
-                                if (o_magenta > old_rc_magenta + 20 && o_magenta >= 70 && old_rc_magenta >= 0)
+                                if (o_magenta > old_level_magenta + 20 && o_magenta >= 70 && old_level_magenta >= 0)
                                 {
-                                    rc_magenta = notify_magenta + 1;
+                                    rc_magenta = used_supplies_magenta + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_magenta == "1")
+                                if (old_ordered_magenta == "1")
                                 {
                                     if (o_magenta >= 70)
                                     {
-                                        replace_counter_magenta = "0";
+                                        supply_ordered_magenta = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_magenta = "1";
+                                        supply_ordered_magenta = "1";
                                     }
                                 }
                                 else
@@ -1157,20 +1154,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_magenta = true;
                                     }
                                 }
-                                if (o_yellow > old_rc_yellow + 20 && o_yellow >= 70 && old_rc_yellow >= 0)
+                                if (o_yellow > old_level_yellow + 20 && o_yellow >= 70 && old_level_yellow >= 0)
                                 {
-                                    rc_yellow = notify_yellow + 1;
+                                    rc_yellow = used_supplies_yellow + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_yellow == "1")
+                                if (old_ordered_yellow == "1")
                                 {
                                     if (o_yellow >= 70)
                                     {
-                                        replace_counter_yellow = "0";
+                                        supply_ordered_yellow = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_yellow = "1";
+                                        supply_ordered_yellow = "1";
                                     }
                                 }
                                 else
@@ -1184,17 +1181,17 @@ namespace NorreLin_SmartCount_PRO
                                 {
                                     // order tb supplies at near-empty
                                     // negative values (-8, -3) indicate invalid data
-                                    if (old_rclvl_tb == "1")
+                                    if (old_ordered_tb == "1")
                                     {
                                         // In near-empty mode, -3 or a level of 70+ counts as a
                                         // fresh bag and clears the ordered flag.
                                         if (o_tonerbag == -3 || o_tonerbag >= 70)   // negative reading = data invalid/counter at 0% = new toner-bag
                                         {
-                                            replace_counter_tb = "0";
+                                            supply_ordered_tb = "0";
                                         }
                                         else
                                         {
-                                            replace_counter_tb = "1";
+                                            supply_ordered_tb = "1";
                                         }
                                     }
                                     else
@@ -1213,18 +1210,18 @@ namespace NorreLin_SmartCount_PRO
                                 {
                                     // order tb supplies at near-full (waste toner full)
                                     // negative values (-8, -3) indicate invalid data
-                                    if (old_rclvl_tb == "1")
+                                    if (old_ordered_tb == "1")
                                     {
                                         // In near-full mode the flag clears while the bag still
                                         // reads nearly full or low. Any other reading keeps it
                                         // set.
                                         if (o_tonerbag == -8 || o_tonerbag <= int.Parse(notify_level_other) && o_tonerbag >= 0)   // negative reading = data invalid
                                         {
-                                            replace_counter_tb = "0";
+                                            supply_ordered_tb = "0";
                                         }
                                         else
                                         {
-                                            replace_counter_tb = "1";
+                                            supply_ordered_tb = "1";
                                         }
                                     }
                                     else
@@ -1233,7 +1230,7 @@ namespace NorreLin_SmartCount_PRO
                                         // previous reading was full or low and the current one is
                                         // -3 or 70+. It is a reserve for the next swap, matching
                                         // the mail text.
-                                        if ((old_rc_tb == -8 || old_rc_tb <= int.Parse(notify_level_other) && old_rc_tb >= 0) && (o_tonerbag == -3 || o_tonerbag >= 70) && (notifications == "1" && supplyorder_requested == "1"))
+                                        if ((old_level_tb == -8 || old_level_tb <= int.Parse(notify_level_other) && old_level_tb >= 0) && (o_tonerbag == -3 || o_tonerbag >= 70) && (notifications == "1" && supplyorder_requested == "1"))
                                         {
                                             notify_c_tb = true;
                                         }
@@ -1242,25 +1239,25 @@ namespace NorreLin_SmartCount_PRO
                                 }
                                 // Tonerbag replacements are counted with the swap condition rather
                                 // than the +20 rule, because -3 readings carry no numeric level.
-                                if ((old_rc_tb == -8 || old_rc_tb <= int.Parse(notify_level_other) && old_rc_tb >= 0) && (o_tonerbag == -3 || o_tonerbag >= 70))
+                                if ((old_level_tb == -8 || old_level_tb <= int.Parse(notify_level_other) && old_level_tb >= 0) && (o_tonerbag == -3 || o_tonerbag >= 70))
                                 {
-                                    rc_tb = notify_tb + 1;
+                                    rc_tb = used_supplies_tb + 1;
                                     config_renew = true;
                                 }
-                                if (o_other1 > old_rc_other1 + 20 && o_other1 >= 70 && old_rc_other1 >= 0)
+                                if (o_other1 > old_level_other1 + 20 && o_other1 >= 70 && old_level_other1 >= 0)
                                 {
-                                    rc_other1 = notify_other1 + 1;
+                                    rc_other1 = used_supplies_other1 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other1 == "1")
+                                if (old_ordered_other1 == "1")
                                 {
                                     if (o_other1 >= 70)
                                     {
-                                        replace_counter_other1 = "0";
+                                        supply_ordered_other1 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other1 = "1";
+                                        supply_ordered_other1 = "1";
                                     }
                                 }
                                 else
@@ -1270,20 +1267,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other1 = true;
                                     }
                                 }
-                                if (o_other2 > old_rc_other2 + 20 && o_other2 >= 70 && old_rc_other2 >= 0)
+                                if (o_other2 > old_level_other2 + 20 && o_other2 >= 70 && old_level_other2 >= 0)
                                 {
-                                    rc_other2 = notify_other2 + 1;
+                                    rc_other2 = used_supplies_other2 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other2 == "1")
+                                if (old_ordered_other2 == "1")
                                 {
                                     if (o_other2 >= 70)
                                     {
-                                        replace_counter_other2 = "0";
+                                        supply_ordered_other2 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other2 = "1";
+                                        supply_ordered_other2 = "1";
                                     }
                                 }
                                 else
@@ -1293,20 +1290,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other2 = true;
                                     }
                                 }
-                                if (o_other3 > old_rc_other3 + 20 && o_other3 >= 70 && old_rc_other3 >= 0)
+                                if (o_other3 > old_level_other3 + 20 && o_other3 >= 70 && old_level_other3 >= 0)
                                 {
-                                    rc_other3 = notify_other3 + 1;
+                                    rc_other3 = used_supplies_other3 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other3 == "1")
+                                if (old_ordered_other3 == "1")
                                 {
                                     if (o_other3 >= 70)
                                     {
-                                        replace_counter_other3 = "0";
+                                        supply_ordered_other3 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other3 = "1";
+                                        supply_ordered_other3 = "1";
                                     }
                                 }
                                 else
@@ -1316,20 +1313,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other3 = true;
                                     }
                                 }
-                                if (o_other4 > old_rc_other4 + 20 && o_other4 >= 70 && old_rc_other4 >= 0)
+                                if (o_other4 > old_level_other4 + 20 && o_other4 >= 70 && old_level_other4 >= 0)
                                 {
-                                    rc_other4 = notify_other4 + 1;
+                                    rc_other4 = used_supplies_other4 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other4 == "1")
+                                if (old_ordered_other4 == "1")
                                 {
                                     if (o_other4 >= 70)
                                     {
-                                        replace_counter_other4 = "0";
+                                        supply_ordered_other4 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other4 = "1";
+                                        supply_ordered_other4 = "1";
                                     }
                                 }
                                 else
@@ -1339,20 +1336,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other4 = true;
                                     }
                                 }
-                                if (o_other5 > old_rc_other5 + 20 && o_other5 >= 70 && old_rc_other5 >= 0)
+                                if (o_other5 > old_level_other5 + 20 && o_other5 >= 70 && old_level_other5 >= 0)
                                 {
-                                    rc_other5 = notify_other5 + 1;
+                                    rc_other5 = used_supplies_other5 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other5 == "1")
+                                if (old_ordered_other5 == "1")
                                 {
                                     if (o_other5 >= 70)
                                     {
-                                        replace_counter_other5 = "0";
+                                        supply_ordered_other5 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other5 = "1";
+                                        supply_ordered_other5 = "1";
                                     }
                                 }
                                 else
@@ -1362,20 +1359,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other5 = true;
                                     }
                                 }
-                                if (o_other6 > old_rc_other6 + 20 && o_other6 >= 70 && old_rc_other6 >= 0)
+                                if (o_other6 > old_level_other6 + 20 && o_other6 >= 70 && old_level_other6 >= 0)
                                 {
-                                    rc_other6 = notify_other6 + 1;
+                                    rc_other6 = used_supplies_other6 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other6 == "1")
+                                if (old_ordered_other6 == "1")
                                 {
                                     if (o_other6 >= 70)
                                     {
-                                        replace_counter_other6 = "0";
+                                        supply_ordered_other6 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other6 = "1";
+                                        supply_ordered_other6 = "1";
                                     }
                                 }
                                 else
@@ -1385,20 +1382,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other6 = true;
                                     }
                                 }
-                                if (o_other7 > old_rc_other7 + 20 && o_other7 >= 70 && old_rc_other7 >= 0)
+                                if (o_other7 > old_level_other7 + 20 && o_other7 >= 70 && old_level_other7 >= 0)
                                 {
-                                    rc_other7 = notify_other7 + 1;
+                                    rc_other7 = used_supplies_other7 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other7 == "1")
+                                if (old_ordered_other7 == "1")
                                 {
                                     if (o_other7 >= 70)
                                     {
-                                        replace_counter_other7 = "0";
+                                        supply_ordered_other7 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other7 = "1";
+                                        supply_ordered_other7 = "1";
                                     }
                                 }
                                 else
@@ -1409,20 +1406,20 @@ namespace NorreLin_SmartCount_PRO
                                     }
                                 }
 
-                                if (o_other8 > old_rc_other8 + 20 && o_other8 >= 70 && old_rc_other8 >= 0)
+                                if (o_other8 > old_level_other8 + 20 && o_other8 >= 70 && old_level_other8 >= 0)
                                 {
-                                    rc_other8 = notify_other8 + 1;
+                                    rc_other8 = used_supplies_other8 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other8 == "1")
+                                if (old_ordered_other8 == "1")
                                 {
                                     if (o_other8 >= 70)
                                     {
-                                        replace_counter_other8 = "0";
+                                        supply_ordered_other8 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other8 = "1";
+                                        supply_ordered_other8 = "1";
                                     }
                                 }
                                 else
@@ -1432,20 +1429,20 @@ namespace NorreLin_SmartCount_PRO
                                         notify_c_other8 = true;
                                     }
                                 }
-                                if (o_other9 > old_rc_other9 + 20 && o_other9 >= 70 && old_rc_other9 >= 0)
+                                if (o_other9 > old_level_other9 + 20 && o_other9 >= 70 && old_level_other9 >= 0)
                                 {
-                                    rc_other9 = notify_other9 + 1;
+                                    rc_other9 = used_supplies_other9 + 1;
                                     config_renew = true;
                                 }
-                                if (old_rclvl_other9 == "1")
+                                if (old_ordered_other9 == "1")
                                 {
                                     if (o_other9 >= 70)
                                     {
-                                        replace_counter_other9 = "0";
+                                        supply_ordered_other9 = "0";
                                     }
                                     else
                                     {
-                                        replace_counter_other9 = "1";
+                                        supply_ordered_other9 = "1";
                                     }
                                 }
                                 else
@@ -1478,22 +1475,22 @@ namespace NorreLin_SmartCount_PRO
                                         bool notify_pre_other9 = false;
                                         // Example: threshold 10 with tolerance 5 adds black at 14
                                         // to this mail, marked as "threshold soon reached".
-                                        if (o_black <= int.Parse(notify_level_k) + int.Parse(notify_tolerance_k_tb) && o_black >= 0 && !notify_c_black && old_rclvl_black != "1")
+                                        if (o_black <= int.Parse(notify_level_k) + int.Parse(notify_tolerance_k_tb) && o_black >= 0 && !notify_c_black && old_ordered_black != "1")
                                         {
                                             notify_c_black = true;
                                             notify_pre_black = true;
                                         }
-                                        if (o_cyan <= int.Parse(notify_level_cmy) + int.Parse(notify_tolerance_cmy_drum) && o_cyan >= 0 && !notify_c_cyan && old_rclvl_cyan != "1")
+                                        if (o_cyan <= int.Parse(notify_level_cmy) + int.Parse(notify_tolerance_cmy_drum) && o_cyan >= 0 && !notify_c_cyan && old_ordered_cyan != "1")
                                         {
                                             notify_c_cyan = true;
                                             notify_pre_cyan = true;
                                         }
-                                        if (o_magenta <= int.Parse(notify_level_cmy) + int.Parse(notify_tolerance_cmy_drum) && o_magenta >= 0 && !notify_c_magenta && old_rclvl_magenta != "1")
+                                        if (o_magenta <= int.Parse(notify_level_cmy) + int.Parse(notify_tolerance_cmy_drum) && o_magenta >= 0 && !notify_c_magenta && old_ordered_magenta != "1")
                                         {
                                             notify_c_magenta = true;
                                             notify_pre_magenta = true;
                                         }
-                                        if (o_yellow <= int.Parse(notify_level_cmy) + int.Parse(notify_tolerance_cmy_drum) && o_yellow >= 0 && !notify_c_yellow && old_rclvl_yellow != "1")
+                                        if (o_yellow <= int.Parse(notify_level_cmy) + int.Parse(notify_tolerance_cmy_drum) && o_yellow >= 0 && !notify_c_yellow && old_ordered_yellow != "1")
                                         {
                                             notify_c_yellow = true;
                                             notify_pre_yellow = true;
@@ -1503,7 +1500,7 @@ namespace NorreLin_SmartCount_PRO
                                         if (order_tb_at_near_empty == "1")
                                         {
                                             // tb order at near-empty
-                                            if (o_tonerbag <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_k_tb) && o_tonerbag >= 0 && !notify_c_tb && old_rclvl_tb != "1")
+                                            if (o_tonerbag <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_k_tb) && o_tonerbag >= 0 && !notify_c_tb && old_ordered_tb != "1")
                                             {
                                                 notify_c_tb = true;
                                                 notify_pre_tb = true;
@@ -1511,47 +1508,47 @@ namespace NorreLin_SmartCount_PRO
                                         }
                                         // The other supplies use the colour tolerance, not the
                                         // K/TB one.
-                                        if (o_other1 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other1 >= 0 && !notify_c_other1 && old_rclvl_other1 != "1")
+                                        if (o_other1 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other1 >= 0 && !notify_c_other1 && old_ordered_other1 != "1")
                                         {
                                             notify_c_other1 = true;
                                             notify_pre_other1 = true;
                                         }
-                                        if (o_other2 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other2 >= 0 && !notify_c_other2 && old_rclvl_other2 != "1")
+                                        if (o_other2 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other2 >= 0 && !notify_c_other2 && old_ordered_other2 != "1")
                                         {
                                             notify_c_other2 = true;
                                             notify_pre_other2 = true;
                                         }
-                                        if (o_other3 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other3 >= 0 && !notify_c_other3 && old_rclvl_other3 != "1")
+                                        if (o_other3 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other3 >= 0 && !notify_c_other3 && old_ordered_other3 != "1")
                                         {
                                             notify_c_other3 = true;
                                             notify_pre_other3 = true;
                                         }
-                                        if (o_other4 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other4 >= 0 && !notify_c_other4 && old_rclvl_other4 != "1")
+                                        if (o_other4 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other4 >= 0 && !notify_c_other4 && old_ordered_other4 != "1")
                                         {
                                             notify_c_other4 = true;
                                             notify_pre_other4 = true;
                                         }
-                                        if (o_other5 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other5 >= 0 && !notify_c_other5 && old_rclvl_other5 != "1")
+                                        if (o_other5 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other5 >= 0 && !notify_c_other5 && old_ordered_other5 != "1")
                                         {
                                             notify_c_other5 = true;
                                             notify_pre_other5 = true;
                                         }
-                                        if (o_other6 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other6 >= 0 && !notify_c_other6 && old_rclvl_other6 != "1")
+                                        if (o_other6 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other6 >= 0 && !notify_c_other6 && old_ordered_other6 != "1")
                                         {
                                             notify_c_other6 = true;
                                             notify_pre_other6 = true;
                                         }
-                                        if (o_other7 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other7 >= 0 && !notify_c_other7 && old_rclvl_other7 != "1")
+                                        if (o_other7 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other7 >= 0 && !notify_c_other7 && old_ordered_other7 != "1")
                                         {
                                             notify_c_other7 = true;
                                             notify_pre_other7 = true;
                                         }
-                                        if (o_other8 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other8 >= 0 && !notify_c_other8 && old_rclvl_other8 != "1")
+                                        if (o_other8 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other8 >= 0 && !notify_c_other8 && old_ordered_other8 != "1")
                                         {
                                             notify_c_other8 = true;
                                             notify_pre_other8 = true;
                                         }
-                                        if (o_other9 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other9 >= 0 && !notify_c_other9 && old_rclvl_other9 != "1")
+                                        if (o_other9 <= int.Parse(notify_level_other) + int.Parse(notify_tolerance_cmy_drum) && o_other9 >= 0 && !notify_c_other9 && old_ordered_other9 != "1")
                                         {
                                             notify_c_other9 = true;
                                             notify_pre_other9 = true;
@@ -1717,7 +1714,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>Schwarz (K): " + o_black.ToString() + "%";
                                         }
-                                        if (old_rclvl_black == "1")
+                                        if (old_ordered_black == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1725,7 +1722,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>Cyan (C): " + o_cyan.ToString() + "%";
                                         }
-                                        if (old_rclvl_cyan == "1")
+                                        if (old_ordered_cyan == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1733,7 +1730,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>Magenta (M): " + o_magenta.ToString() + "%";
                                         }
-                                        if (old_rclvl_magenta == "1")
+                                        if (old_ordered_magenta == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1741,7 +1738,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>Gelb (Y): " + o_yellow.ToString() + "%";
                                         }
-                                        if (old_rclvl_yellow == "1")
+                                        if (old_ordered_yellow == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1752,9 +1749,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             case -3:
                                                 mail_body += "<br>Resttonerbehälter (TB): OK";
-                                                // A single & evaluates both sides. The result here
-                                                // is the same as with &&.
-                                                if (order_tb_at_near_empty == "0" & notify_c_tb)
+                                                if (order_tb_at_near_empty == "0" && notify_c_tb)
                                                 {
                                                     mail_body += " (neuer Behälter eingesetzt)";
                                                 }
@@ -1771,7 +1766,7 @@ namespace NorreLin_SmartCount_PRO
                                                 mail_body += "<br>Resttonerbehälter (TB) Kapazität verbleibend: " + o_tonerbag.ToString() + "%";
                                                 break;
                                         }
-                                        if (old_rclvl_tb == "1")
+                                        if (old_ordered_tb == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1779,7 +1774,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other1_type + ": " + o_other1.ToString() + "%";
                                         }
-                                        if (old_rclvl_other1 == "1")
+                                        if (old_ordered_other1 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1787,7 +1782,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other2_type + ": " + o_other2.ToString() + "%";
                                         }
-                                        if (old_rclvl_other2 == "1")
+                                        if (old_ordered_other2 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1795,7 +1790,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other3_type + ": " + o_other3.ToString() + "%";
                                         }
-                                        if (old_rclvl_other3 == "1")
+                                        if (old_ordered_other3 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1803,7 +1798,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other4_type + ": " + o_other4.ToString() + "%";
                                         }
-                                        if (old_rclvl_other4 == "1")
+                                        if (old_ordered_other4 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1811,7 +1806,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other5_type + ": " + o_other5.ToString() + "%";
                                         }
-                                        if (old_rclvl_other5 == "1")
+                                        if (old_ordered_other5 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1819,7 +1814,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other6_type + ": " + o_other6.ToString() + "%";
                                         }
-                                        if (old_rclvl_other6 == "1")
+                                        if (old_ordered_other6 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1827,7 +1822,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other7_type + ": " + o_other7.ToString() + "%";
                                         }
-                                        if (old_rclvl_other7 == "1")
+                                        if (old_ordered_other7 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1835,7 +1830,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other8_type + ": " + o_other8.ToString() + "%";
                                         }
-                                        if (old_rclvl_other8 == "1")
+                                        if (old_ordered_other8 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1843,7 +1838,7 @@ namespace NorreLin_SmartCount_PRO
                                         {
                                             mail_body += "<br>" + o_other9_type + ": " + o_other9.ToString() + "%";
                                         }
-                                        if (old_rclvl_other9 == "1")
+                                        if (old_ordered_other9 == "1")
                                         {
                                             mail_body += " (schon bestellt)";
                                         }
@@ -1943,72 +1938,72 @@ namespace NorreLin_SmartCount_PRO
                                             string ordertype = "";
                                             if (notify_c_black)
                                             {
-                                                replace_counter_black = "1";
+                                                supply_ordered_black = "1";
                                                 ordertype += " black";
                                             }
                                             if (notify_c_cyan)
                                             {
-                                                replace_counter_cyan = "1";
+                                                supply_ordered_cyan = "1";
                                                 ordertype += " cyan";
                                             }
                                             if (notify_c_magenta)
                                             {
-                                                replace_counter_magenta = "1";
+                                                supply_ordered_magenta = "1";
                                                 ordertype += " magenta";
                                             }
                                             if (notify_c_yellow)
                                             {
-                                                replace_counter_yellow = "1";
+                                                supply_ordered_yellow = "1";
                                                 ordertype += " yellow";
                                             }
                                             if (notify_c_tb)
                                             {
-                                                replace_counter_tb = "1";
+                                                supply_ordered_tb = "1";
                                                 ordertype += " tonerbag";
                                             }
                                             if (notify_c_other1)
                                             {
-                                                replace_counter_other1 = "1";
+                                                supply_ordered_other1 = "1";
                                                 ordertype += " " + o_other1_type;
                                             }
                                             if (notify_c_other2)
                                             {
-                                                replace_counter_other2 = "1";
+                                                supply_ordered_other2 = "1";
                                                 ordertype += " " + o_other2_type;
                                             }
                                             if (notify_c_other3)
                                             {
-                                                replace_counter_other3 = "1";
+                                                supply_ordered_other3 = "1";
                                                 ordertype += " " + o_other3_type;
                                             }
                                             if (notify_c_other4)
                                             {
-                                                replace_counter_other4 = "1";
+                                                supply_ordered_other4 = "1";
                                                 ordertype += " " + o_other4_type;
                                             }
                                             if (notify_c_other5)
                                             {
-                                                replace_counter_other5 = "1";
+                                                supply_ordered_other5 = "1";
                                                 ordertype += " " + o_other5_type;
                                             }
                                             if (notify_c_other6)
                                             {
-                                                replace_counter_other6 = "1";
+                                                supply_ordered_other6 = "1";
                                                 ordertype += " " + o_other6_type;
                                             }
                                             if (notify_c_other7)
                                             {
-                                                replace_counter_other7 = "1";
+                                                supply_ordered_other7 = "1";
                                                 ordertype += " " + o_other7_type;
                                             }
                                             if (notify_c_other8)
                                             {
-                                                replace_counter_other8 = "1";
+                                                supply_ordered_other8 = "1";
                                                 ordertype += " " + o_other8_type;
                                             }
                                             if (notify_c_other9)
                                             {
-                                                replace_counter_other9 = "1";
+                                                supply_ordered_other9 = "1";
                                                 ordertype += " " + o_other9_type;
                                             }
                                             WriteLog("supply-request for " + printer_ip + " / " + serial_output + " is set. ordered supplies:" + ordertype, log_file, "INFO");
@@ -2044,12 +2039,12 @@ namespace NorreLin_SmartCount_PRO
                             }
 
                             //write scandata
-                            string datemessage = "";
+                            string history_row = "";
                             // The column order must match the history header and the index
                             // positions read back at the top of this block. Levels sit at odd
                             // positions 5..31 and flags at even positions 6..32.
-                            datemessage = scan_datetime + ";" + p_counter.ToString() + ";" + bw_counter.ToString() + ";" + col_counter.ToString() + ";" + scn_counter.ToString() + ";" + o_black.ToString() + ";" + replace_counter_black + ";" + o_cyan.ToString() + ";" + replace_counter_cyan + ";" + o_magenta.ToString() + ";" + replace_counter_magenta + ";" + o_yellow.ToString() + ";" + replace_counter_yellow + ";" + o_tonerbag.ToString() + ";" + replace_counter_tb + ";" + o_other1.ToString() + ";" + replace_counter_other1 + ";" + o_other2.ToString() + ";" + replace_counter_other2 + ";" + o_other3.ToString() + ";" + replace_counter_other3 + ";" + o_other4.ToString() + ";" + replace_counter_other4 + ";" + o_other5.ToString() + ";" + replace_counter_other5 + ";" + o_other6.ToString() + ";" + replace_counter_other6 + ";" + o_other7.ToString() + ";" + replace_counter_other7 + ";" + o_other8.ToString() + ";" + replace_counter_other8 + ";" + o_other9.ToString() + ";" + replace_counter_other9;
-                            result_file = write_db_file(db_file, header_lines, datemessage);
+                            history_row = scan_datetime + ";" + p_counter.ToString() + ";" + bw_counter.ToString() + ";" + col_counter.ToString() + ";" + scn_counter.ToString() + ";" + o_black.ToString() + ";" + supply_ordered_black + ";" + o_cyan.ToString() + ";" + supply_ordered_cyan + ";" + o_magenta.ToString() + ";" + supply_ordered_magenta + ";" + o_yellow.ToString() + ";" + supply_ordered_yellow + ";" + o_tonerbag.ToString() + ";" + supply_ordered_tb + ";" + o_other1.ToString() + ";" + supply_ordered_other1 + ";" + o_other2.ToString() + ";" + supply_ordered_other2 + ";" + o_other3.ToString() + ";" + supply_ordered_other3 + ";" + o_other4.ToString() + ";" + supply_ordered_other4 + ";" + o_other5.ToString() + ";" + supply_ordered_other5 + ";" + o_other6.ToString() + ";" + supply_ordered_other6 + ";" + o_other7.ToString() + ";" + supply_ordered_other7 + ";" + o_other8.ToString() + ";" + supply_ordered_other8 + ";" + o_other9.ToString() + ";" + supply_ordered_other9;
+                            result_file = write_db_file(db_file, header_lines, history_row);
                             // Only the exact string "error" counts as failure. Its text comes from
                             // write_db_file.
                             if (result_file != "error")
@@ -2199,8 +2194,8 @@ namespace NorreLin_SmartCount_PRO
                                         // The values are written in the order total, scans,
                                         // prints, 0, under the header names pcounter, bwcounter,
                                         // colcounter, scncounter. Readers must go by position.
-                                        string datemessage = scan_datetime + ";" + dept_total_counter.ToString() + ";" + dept_scounter.ToString() + ";" + dept_pcounter.ToString() + ";0";
-                                        string result_file_dept = write_db_file(dept_data_file, file_header, datemessage);
+                                        string history_row = scan_datetime + ";" + dept_total_counter.ToString() + ";" + dept_scounter.ToString() + ";" + dept_pcounter.ToString() + ";0";
+                                        string result_file_dept = write_db_file(dept_data_file, file_header, history_row);
                                         WriteLog("updated department db file: " + dept_data_file, log_file, "INFO");
                                     }
                                     catch (Exception ex)
