@@ -100,10 +100,10 @@ namespace NorreLin_SmartCount_PRO
                 }
 
                 // The file is deleted just above, so Append here always starts from an empty file.
-                FileStream FileStream          = new(cmd_file_path, FileMode.Append);
+                FileStream batch_file_stream = new(cmd_file_path, FileMode.Append);
                 // System.Text.Encoding.Default writes the system ANSI code page; this matches
                 // "chcp 1252" only where the system code page is 1252.
-                StreamWriter BatchStreamWriter = new(FileStream, System.Text.Encoding.Default);
+                StreamWriter BatchStreamWriter = new(batch_file_stream, System.Text.Encoding.Default);
 
 
                 // code page for batch file 
@@ -158,10 +158,10 @@ namespace NorreLin_SmartCount_PRO
                         }
 
                         // create new clean file
-                        FileStream FileStreamXML               = new(xml_file_path, FileMode.Append);
+                        FileStream xml_file_stream = new(xml_file_path, FileMode.Append);
                         // Encoding.Unicode writes UTF-16, which matches the encoding declared in
                         // the XML prolog.
-                        StreamWriter XmlStreamWriter = new(FileStreamXML, System.Text.Encoding.Unicode);
+                        StreamWriter XmlStreamWriter = new(xml_file_stream, System.Text.Encoding.Unicode);
 
                         // XML erstellen
                         XmlStreamWriter.WriteLine("<?xml version='1.0' encoding='UTF-16'?>");
@@ -255,7 +255,7 @@ namespace NorreLin_SmartCount_PRO
                         XmlStreamWriter.WriteLine("</Actions>");
                         XmlStreamWriter.WriteLine("</Task>");
                         XmlStreamWriter.Close();
-                        FileStreamXML.Close();
+                        xml_file_stream.Close();
                     }
                     catch (Exception e)
                     {
@@ -265,7 +265,7 @@ namespace NorreLin_SmartCount_PRO
 
                 // close batch
                 BatchStreamWriter.Close();
-                FileStream.Close();
+                batch_file_stream.Close();
 
                 // run batch 
 
@@ -278,11 +278,11 @@ namespace NorreLin_SmartCount_PRO
                 {
                     WriteLog("trying to run task-add batch - check output of shell for more info:", log_file, "INFO");
 
-                    using (Process x = Process.Start(psi))
+                    using (Process batch_process = Process.Start(psi))
                     {
                         // The batch is run once for all tasks, and the method waits here before
                         // any output file is read.
-                        x.WaitForExit(); // startet batch und wartet, bis diese fertig ist.
+                        batch_process.WaitForExit(); // startet batch und wartet, bis diese fertig ist.
                     }
 
                     foreach (var task in added_tasks)
@@ -499,8 +499,8 @@ namespace NorreLin_SmartCount_PRO
                         File.Delete(cmd_file_path);
                     }
 
-                    FileStream FileStream = new(cmd_file_path, FileMode.Append);
-                    StreamWriter BatchStreamWriter = new(FileStream, System.Text.Encoding.Default);
+                    FileStream batch_file_stream = new(cmd_file_path, FileMode.Append);
+                    StreamWriter BatchStreamWriter = new(batch_file_stream, System.Text.Encoding.Default);
 
 
                     // batch-header for code page
@@ -539,7 +539,7 @@ namespace NorreLin_SmartCount_PRO
 
                     // close batch
                     BatchStreamWriter.Close();
-                    FileStream.Close();
+                    batch_file_stream.Close();
 
 
                     // run batch
@@ -548,9 +548,9 @@ namespace NorreLin_SmartCount_PRO
                     {
                         WriteLog("trying to run delete batch - check output of shell for more info:", log_file, "INFO");
 
-                        using (Process x = Process.Start(psi)) // even captured in its own process
+                        using (Process batch_process = Process.Start(psi)) // even captured in its own process
                         {
-                            x.WaitForExit(); // startet batch und wartet, bis diese fertig ist.
+                            batch_process.WaitForExit(); // startet batch und wartet, bis diese fertig ist.
                         }
 
                         foreach (var task in actual_deleted_tasks)
@@ -639,8 +639,8 @@ namespace NorreLin_SmartCount_PRO
                         psi.Arguments = "/c \"\"" + cmd_file_path + "\"\"";
                         psi.Verb = "runas";
 
-                        FileStream FileStream = new(cmd_file_path, FileMode.Append);
-                        StreamWriter BatchStreamWriter = new(FileStream, System.Text.Encoding.Default);
+                        FileStream batch_file_stream = new(cmd_file_path, FileMode.Append);
+                        StreamWriter BatchStreamWriter = new(batch_file_stream, System.Text.Encoding.Default);
 
 
                         // batch-header for code page
@@ -653,12 +653,12 @@ namespace NorreLin_SmartCount_PRO
 
                         // close batch
                         BatchStreamWriter.Close();
-                        FileStream.Close();
+                        batch_file_stream.Close();
 
 
-                        using (Process x = Process.Start(psi)) // even captured in its own process
+                        using (Process batch_process = Process.Start(psi)) // even captured in its own process
                         {
-                            x.WaitForExit(); // startet batch und wartet, bis diese fertig ist.
+                            batch_process.WaitForExit(); // startet batch und wartet, bis diese fertig ist.
                         }
 
 
@@ -742,13 +742,11 @@ namespace NorreLin_SmartCount_PRO
                                 string[] db_contents = db_lastline.Split(new Char[] { ';' });
                                 // The first ';' field of the last line must be the scan time as
                                 // update_db_file writes it; otherwise the file is logged and skipped.
-                                DateTime db_log_ts = DateTime.ParseExact(db_contents[0].ToString(), "dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture);
+                                DateTime db_log_ts = DateTime.ParseExact(db_contents[0], "dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture);
 
-                                double toddiff = (DateTime.Now - db_log_ts).TotalDays;
+                                double days_since_last_scan = (DateTime.Now - db_log_ts).TotalDays;
 
-                                // A non-short-circuit | is used here. Both sides are plain bools, so
-                                // the result is the same as with ||.
-                                if (toddiff > db_file_maint | force_maint == true)
+                                if (days_since_last_scan > db_file_maint || force_maint == true)
                                 {
                                     if (!Directory.Exists(archive_dir))
                                     {
@@ -838,9 +836,9 @@ namespace NorreLin_SmartCount_PRO
                 }
                 else
                 {
-                    // The label and to_mail are joined at line 786; when to_mail is empty, both
+                    // pdf_foot joins the label and to_mail below; when to_mail is empty, both
                     // parts are blank.
-                    create_to_mail = " | E-Mail an: "; ;
+                    create_to_mail = " | E-Mail an: ";
                 }
 
                 if (!string.IsNullOrEmpty(cc_address))
@@ -862,15 +860,15 @@ namespace NorreLin_SmartCount_PRO
 
                 // Y positions are in points: 569 sits near the bottom of a landscape A4 page (595
                 // pt tall) and 820 near the bottom of a portrait one (842 pt).
-                double heightadd = 569;
+                double foot_pos_y = 569;
                 if (doc_type == "dept")
                 {
-                    heightadd = 820;
+                    foot_pos_y = 820;
                 }
 
 
-                gfx.DrawImage(pdf_foot_logo, 17, heightadd - 4, 77.7, 15);
-                XRect rect_pdf_foot = new XRect(97, heightadd, 600, 10);
+                gfx.DrawImage(pdf_foot_logo, 17, foot_pos_y - 4, 77.7, 15);
+                XRect rect_pdf_foot = new XRect(97, foot_pos_y, 600, 10);
                 gfx.DrawString(pdf_foot, font_pdf_foot, XBrushes.Gray, rect_pdf_foot, XStringFormats.TopLeft);
 
 
@@ -879,12 +877,12 @@ namespace NorreLin_SmartCount_PRO
 
                 // The page-count box is 43 pt wide at x=783 (landscape) or x=525 (portrait), so it
                 // ends about 15 pt before the right edge of A4 (842 and 595 pt).
-                double heightadd_right = 783;
+                double page_count_pos_x = 783;
                 if (doc_type == "dept")
                 {
-                    heightadd_right = 525;
+                    page_count_pos_x = 525;
                 }
-                XRect rect_pdf_foot_page_count = new XRect(heightadd_right, heightadd, 43, 10);
+                XRect rect_pdf_foot_page_count = new XRect(page_count_pos_x, foot_pos_y, 43, 10);
                 gfx.DrawString(pdf_foot_page_count, font_pdf_foot, XBrushes.Gray, rect_pdf_foot_page_count, XStringFormats.TopLeft);
 
 
@@ -942,8 +940,8 @@ namespace NorreLin_SmartCount_PRO
                 //https://stackoverflow.com/questions/16318331/drawing-text-into-a-cell-in-pdfsharp-c-sharp
                 XTextFormatter tf = new XTextFormatter(gfx);
 
-                int ContCounter = 0;
-                int CountRow = 0;
+                int column_counter = 0;
+                int row_counter = 0;
 
                 // define x/y start position 
                 int posX = 16;
@@ -964,37 +962,37 @@ namespace NorreLin_SmartCount_PRO
                     if (doc_type == "standard")
                     {
                         // width-based override
-                        if (ContCounter == 9) // max. 9 columns
+                        if (column_counter == 9) // max. 9 columns
                         {
-                            ContCounter = 0;
-                            CountRow++;
+                            column_counter = 0;
+                            row_counter++;
                         }
                     }
 
                     if (doc_type == "dept")
                     {
                         // width-based override
-                        if (ContCounter == 5) // max. 5 columns
+                        if (column_counter == 5) // max. 5 columns
                         {
-                            ContCounter = 0;
-                            CountRow++;
+                            column_counter = 0;
+                            row_counter++;
                         }
                     }
 
                     // calculate current posX
-                    int posX_curr = (ContCounter * CellWidth) + posX;
+                    int posX_curr = (column_counter * CellWidth) + posX;
 
 
                     // fillfactor overall - current activated: 18 (an anders verwendete Schriftarten angepasst
-                    int lineheight = 18;   
+                    int rows_per_page = 18;   
                     if (doc_type == "dept")
                     {
-                        lineheight = 28;
+                        rows_per_page = 28;
                     }
 
 
                     // height-based override -> Add new page if required
-                    if (CountRow == lineheight)
+                    if (row_counter == rows_per_page)
                     {
                         page = doc.AddPage();
                         if (doc_type == "standard")
@@ -1008,7 +1006,7 @@ namespace NorreLin_SmartCount_PRO
 
                         gfx = XGraphics.FromPdfPage(page);
                         tf = new XTextFormatter(gfx);
-                        CountRow = 0;
+                        row_counter = 0;
 
                         pdf_pagecounter++;
 
@@ -1018,14 +1016,14 @@ namespace NorreLin_SmartCount_PRO
                     }
 
                     // calculate current posY
-                    int posY_curr = (CountRow * CellHeight) + StartYPos;
+                    int posY_curr = (row_counter * CellHeight) + StartYPos;
 
                     // padding values
                     int padX = posX_curr + 2;
                     int padY = posY_curr + 2;
 
                     // next cell
-                    ContCounter++;
+                    column_counter++;
 
 
                     // Draw cell
@@ -1055,15 +1053,15 @@ namespace NorreLin_SmartCount_PRO
                     else
                     {
                         // split both contents into two arrays
-                        string[] tower_description = cell_text.Split('§');
+                        string[] cell_text_parts = cell_text.Split('§');
 
                         // insert main description 
                         XRect cell_rect_cap = new XRect(padX, padY, CellWidth, (CellHeight / 2));
-                        tf.DrawString(tower_description[0], font_pdf_table, cell_color, cell_rect_cap, XStringFormats.TopLeft);
+                        tf.DrawString(cell_text_parts[0], font_pdf_table, cell_color, cell_rect_cap, XStringFormats.TopLeft);
 
                         // insert small subscription
                         XRect cell_rect_sub = new XRect(padX, padY + (CellHeight / 2), CellWidth, (CellHeight / 2));
-                        tf.DrawString(tower_description[1], new XFont("Courier", 7, CellFont), cell_color, cell_rect_sub, XStringFormats.TopLeft);
+                        tf.DrawString(cell_text_parts[1], new XFont("Courier", 7, CellFont), cell_color, cell_rect_sub, XStringFormats.TopLeft);
                     }
                 }
             }
