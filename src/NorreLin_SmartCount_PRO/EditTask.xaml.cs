@@ -64,7 +64,7 @@ namespace NorreLin_SmartCount_PRO
             {
                 // The newest *.log file in the log folder is taken as the active log. If the
                 // folder is missing or empty, log_file stays "" and a message asks for a restart.
-                log_file = (from f in new DirectoryInfo(Directory.GetCurrentDirectory() + @"\log").GetFiles("*.log") orderby f.LastWriteTime descending select f).First().FullName.ToString();
+                log_file = (from f in new DirectoryInfo(Directory.GetCurrentDirectory() + @"\log").GetFiles("*.log") orderby f.LastWriteTime descending select f).First().FullName;
             }
             catch
             {

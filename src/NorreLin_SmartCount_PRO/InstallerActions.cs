@@ -28,7 +28,7 @@ namespace NorreLin_SmartCount_PRO
 
         protected override void OnAfterUninstall(IDictionary savedState)
         {
-            string lnkpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDesktopDirectory).ToString() + @"\NorreLin SmartCount PRO.lnk";
+            string lnkpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDesktopDirectory) + @"\NorreLin SmartCount PRO.lnk";
             try
             {
                 if (File.Exists(lnkpath))
@@ -36,7 +36,6 @@ namespace NorreLin_SmartCount_PRO
             }
             catch
             {
-                ;
             }
 
         }
@@ -47,17 +46,17 @@ namespace NorreLin_SmartCount_PRO
 
             try
             {
-                string CP_startmenu = Context.Parameters["startmenu"];
-                string lnkpathstartmenu = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonStartMenu).ToString() + @"\Programs\NorreLin SmartCount PRO.lnk";
-                string CP_Desktop = Context.Parameters["desktop"];
-                string lnkpathdesktop = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDesktopDirectory).ToString() + @"\NorreLin SmartCount PRO.lnk";
-                if (CP_Desktop == "1")
+                string param_startmenu = Context.Parameters["startmenu"];
+                string lnkpathstartmenu = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonStartMenu) + @"\Programs\NorreLin SmartCount PRO.lnk";
+                string param_desktop = Context.Parameters["desktop"];
+                string lnkpathdesktop = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDesktopDirectory) + @"\NorreLin SmartCount PRO.lnk";
+                if (param_desktop == "1")
                 {
                     File.Copy(lnkpathstartmenu, lnkpathdesktop, true);
                     Log("Desktop Link created");
                 }
 
-                if (CP_startmenu != "1")
+                if (param_startmenu != "1")
                 {
                     File.Delete(lnkpathstartmenu);
                     Log("Startmenu Link deleted");
@@ -66,7 +65,7 @@ namespace NorreLin_SmartCount_PRO
             catch (Exception ex)
             {
                 Log("Error setting Desktop and Startmenu Links.");
-                MessageBox.Show("Problem beim Erstellen/Löschen der Startmenü- und Desktop-Verknüpfung:\r\n\r\n" + ex.Message.ToString());
+                MessageBox.Show("Problem beim Erstellen/Löschen der Startmenü- und Desktop-Verknüpfung:\r\n\r\n" + ex.Message);
             }
 
 
@@ -115,7 +114,7 @@ namespace NorreLin_SmartCount_PRO
             catch (Exception ex)
             {
                 Log("Error setting Rights.");
-                MessageBox.Show("Problem beim Setzen der Berechtigungen im Installationsordner:\r\n" + ex.Message.ToString() + "\r\n\r\nEventuell wurde das Setup nicht mit administrativen Rechten gestartet. Bitte prüfen Sie die Berechtigungen des Programmverzeichnisses:\r\n" + targetdir);
+                MessageBox.Show("Problem beim Setzen der Berechtigungen im Installationsordner:\r\n" + ex.Message + "\r\n\r\nEventuell wurde das Setup nicht mit administrativen Rechten gestartet. Bitte prüfen Sie die Berechtigungen des Programmverzeichnisses:\r\n" + targetdir);
             }
 
         }

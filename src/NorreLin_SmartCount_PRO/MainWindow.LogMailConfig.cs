@@ -345,7 +345,7 @@ namespace NorreLin_SmartCount_PRO
                         // The send error is kept and logged first. Disconnect is also called after
                         // a failed connect or a dropped connection, where it can throw itself;
                         // that error must not replace the send error.
-                        smtp_err_catch = err.Message.ToString();
+                        smtp_err_catch = err.Message;
                         WriteLog("error sending mail. exception: " + smtp_err_catch, this.log_file, "WARNING");
                         try
                         {
@@ -353,7 +353,6 @@ namespace NorreLin_SmartCount_PRO
                         }
                         catch
                         {
-                            ;
                         }
                     }
 
@@ -691,7 +690,7 @@ namespace NorreLin_SmartCount_PRO
                     // aborts the loop, and devices after it are not updated.
                     foreach (devicelist_item item in lv_devicelist.Items)
                     {
-                        var db_file = db_dir + "\\" + item.col_serial.ToString() + ".rdb";
+                        var db_file = db_dir + "\\" + item.col_serial + ".rdb";
                         var lines_db_file = File.ReadAllLines(db_file);
                         // Line 3 of a .rdb file is a ';'-separated header. Field index 8 holds the
                         // supply-ordering state: -1 disabled, 0 enabled but unchecked, 1 checked.
@@ -820,17 +819,17 @@ namespace NorreLin_SmartCount_PRO
 
                         try
                         {
-                            string myfile = Path.GetFileNameWithoutExtension(db_file);
-                            string mydir = Path.GetDirectoryName(db_file);
-                            if (!Directory.Exists(mydir + "\\archive"))
+                            string db_file_name = Path.GetFileNameWithoutExtension(db_file);
+                            string db_file_dir = Path.GetDirectoryName(db_file);
+                            if (!Directory.Exists(db_file_dir + "\\archive"))
                             {
-                                Directory.CreateDirectory(mydir + "\\archive");
+                                Directory.CreateDirectory(db_file_dir + "\\archive");
                             }
 
                             // When appending fails, the old file goes to archive\ under a
                             // timestamped name and a fresh file is started with the header and the
                             // new reading.
-                            File.Move(db_file, mydir + "\\archive\\" + "(file_access_error_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ")" + myfile + ".rdb");
+                            File.Move(db_file, db_file_dir + "\\archive\\" + "(file_access_error_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ")" + db_file_name + ".rdb");
 
                             using (StreamWriter writer = System.IO.File.AppendText(db_file))
                             {
@@ -855,8 +854,7 @@ namespace NorreLin_SmartCount_PRO
 
                             if (info.Length >= max_db_size_byte)
                             {
-                                List<string> db_filecontent;
-                                db_filecontent = File.ReadAllLines(db_file).ToList();
+                                List<string> db_filecontent = File.ReadAllLines(db_file).ToList();
                                 // Drops only the oldest reading, at index 6, once per call. A file
                                 // far over the limit therefore shrinks by one line per write.
                                 db_filecontent.RemoveAt(6);
@@ -936,14 +934,14 @@ namespace NorreLin_SmartCount_PRO
                                     }
                                 }
 
-                                // The last four characters (".txt"-style extension) are cut off
+                                // The last four characters (the ".tsk" extension) are cut off
                                 // and underscores shown as spaces. Combo entries use the same form
                                 // so names can be mapped back to files.
                                 lv_tasklist.Items.Add(new tasklist_item() { col_task = eachFile.Name.Substring(0, eachFile.Name.Length - 4).Replace('_', ' '), sched_warning = flag_sched_warning});
                             }
-                            catch (Exception myEx)
+                            catch (Exception ex)
                             {
-                                WriteLog("error reading config file. exception: " + myEx.ToString(), this.log_file, "ERROR");
+                                WriteLog("error reading config file. exception: " + ex.ToString(), this.log_file, "ERROR");
                             }
 
                             // Hidden tasks still appear in the task list but are not offered in

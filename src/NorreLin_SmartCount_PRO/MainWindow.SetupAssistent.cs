@@ -28,9 +28,6 @@ namespace NorreLin_SmartCount_PRO
             // reported as "rr" even when an own SMTP server is set.
             if (smtp_user.Contains("@dealer-mail.example")) { mail_mode_update_var = "rr"; }
 
-            string lockdorder_tb = order_tb_at_near_empty;
-            string lockdorder_mfp = activate_order_new_mfp;
-
             string smtp_server_tmp = ""; 
             string smtp_port_tmp = "";
             string smtp_ssltls_tmp = "";
@@ -50,34 +47,31 @@ namespace NorreLin_SmartCount_PRO
             }
 
             // call setup assistent dialog
-            SetupAssistent SetupAssistent = new SetupAssistent(cust_no, licensee, mail_mode_update_var, smtp_server_tmp, smtp_user_tmp, from_address_tmp, smtp_ssltls_tmp, smtp_port_tmp, lockdorder_tb, lockdorder_mfp);
-            var result = SetupAssistent.ShowDialog();
+            SetupAssistent setup_window = new SetupAssistent(cust_no, licensee, mail_mode_update_var, smtp_server_tmp, smtp_user_tmp, from_address_tmp, smtp_ssltls_tmp, smtp_port_tmp, order_tb_at_near_empty, activate_order_new_mfp);
             // ShowDialog returns a nullable bool, so only an explicit true counts as confirmed.
             // False and null both take the cancel branch.
-            bool? dialogResult = true;
-
-            if (result == dialogResult)
+            if (setup_window.ShowDialog() == true)
             {
                 // determine returned variables from setup
-                string mail_mode_input = SetupAssistent.mail_mode_input;
-                string cust_no_input = SetupAssistent.cust_no_input;
-                string smtp_pwd_input = SetupAssistent.smtp_pwd_input;
-                string send_counters_input = SetupAssistent.send_counters_input;
-                string cc_report_input = SetupAssistent.cc_report_input;
-                string manual_report_input = SetupAssistent.manual_report_input;
-                string order_supplies_input = SetupAssistent.order_supplies_input;
-                string cc_notify_input = SetupAssistent.cc_notify_input;
-                string manual_notify_input = SetupAssistent.manual_notify_input;
-                string task_time_input = SetupAssistent.task_time_input;
-                string task_day_input = SetupAssistent.task_day_input;
-                int task_month_input = SetupAssistent.task_month_input;
-                string task_rotation_input = SetupAssistent.task_rotation_input;
-                string task_add_input = SetupAssistent.task_add_input;
-                string lock_settings_input = SetupAssistent.lock_settings_input;
-                string order_tb_at_near_empty_input = SetupAssistent.order_tb_at_near_empty_input;
-                string order_new_device_input = SetupAssistent.order_new_device_input;
-                int rr_counter_input = SetupAssistent.rr_counter_input;
-                int rr_notify_input = SetupAssistent.rr_notify_input;
+                string mail_mode_input = setup_window.mail_mode_input;
+                string cust_no_input = setup_window.cust_no_input;
+                string smtp_pwd_input = setup_window.smtp_pwd_input;
+                string send_counters_input = setup_window.send_counters_input;
+                string cc_report_input = setup_window.cc_report_input;
+                string manual_report_input = setup_window.manual_report_input;
+                string order_supplies_input = setup_window.order_supplies_input;
+                string cc_notify_input = setup_window.cc_notify_input;
+                string manual_notify_input = setup_window.manual_notify_input;
+                string task_time_input = setup_window.task_time_input;
+                string task_day_input = setup_window.task_day_input;
+                int task_month_input = setup_window.task_month_input;
+                string task_rotation_input = setup_window.task_rotation_input;
+                string task_add_input = setup_window.task_add_input;
+                string lock_settings_input = setup_window.lock_settings_input;
+                string order_tb_at_near_empty_input = setup_window.order_tb_at_near_empty_input;
+                string order_new_device_input = setup_window.order_new_device_input;
+                int rr_counter_input = setup_window.rr_counter_input;
+                int rr_notify_input = setup_window.rr_notify_input;
 
                 // set one time send flag
                 string task_cycle_once_var = "0";

@@ -233,8 +233,7 @@ namespace NorreLin_SmartCount_PRO
             // before any UI is locked.
             if ((background_mode == "0") && (!begin_flag_ui_start) && (!begin_flag_scan_aborted_run_report))
             {
-                bool ret_msg;
-                ret_msg = this.Dispatcher.Invoke(() => (System.Windows.MessageBox.Show("Es ist Zeit für die automatische Zählerstandserfassung Ihrer Multifunktionsgeräte.\r\n\r\nDamit die übermittelten Zählerstände möglichst aktuell sind, sollten Ihre Multifunktionsgeräte jetzt eingeschaltet und mit dem Netzwerk verbunden sein. Andernfalls wird der zuletzt automatisch erfasste Zähler übermittelt.", prod_name, System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.OK));
+                bool ret_msg = this.Dispatcher.Invoke(() => (System.Windows.MessageBox.Show("Es ist Zeit für die automatische Zählerstandserfassung Ihrer Multifunktionsgeräte.\r\n\r\nDamit die übermittelten Zählerstände möglichst aktuell sind, sollten Ihre Multifunktionsgeräte jetzt eingeschaltet und mit dem Netzwerk verbunden sein. Andernfalls wird der zuletzt automatisch erfasste Zähler übermittelt.", prod_name, System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.OK));
                 if (!ret_msg)
                 {
                     return;
@@ -382,7 +381,7 @@ namespace NorreLin_SmartCount_PRO
                     {
                         foreach (devicelist_item item in this.Dispatcher.Invoke(() => lv_devicelist.Items.Cast<devicelist_item>().ToList()))
                         {
-                            scan_ips.Add(item.col_ipaddress.ToString());
+                            scan_ips.Add(item.col_ipaddress);
                         }
                     }
                     else
@@ -436,7 +435,7 @@ namespace NorreLin_SmartCount_PRO
                             // Host count is 2^(32 - prefix) - 2, leaving out the network and
                             // broadcast address: /24 gives 254, /22 gives 1022. Math.Pow returns a
                             // double, hence the conversion to int.
-                            int helpnet_range_count = Convert.ToInt32(Math.Pow(2, Convert.ToDouble(32 - helpnet_range)) - 2);
+                            int helpnet_range_count = Convert.ToInt32(Math.Pow(2, 32 - helpnet_range) - 2);
                             int helpnet_start_octet1 = int.Parse(helpnet_octet1);
                             int helpnet_start_octet2 = int.Parse(helpnet_octet2);
                             int helpnet_start_octet3 = int.Parse(helpnet_octet3);
@@ -494,7 +493,7 @@ namespace NorreLin_SmartCount_PRO
                             // only logs and leaves the list as built so far.
                             if (scan_mode == "1")
                             {
-                                int range_count = Convert.ToInt32(Math.Pow(2, Convert.ToDouble(32 - auto_netmask)) - 2);
+                                int range_count = Convert.ToInt32(Math.Pow(2, 32 - auto_netmask) - 2);
                                 int start_octet1 = int.Parse(auto_netaddress.Split('.')[0]);
                                 int start_octet2 = int.Parse(auto_netaddress.Split('.')[1]);
                                 int start_octet3 = int.Parse(auto_netaddress.Split('.')[2]);
@@ -602,7 +601,7 @@ namespace NorreLin_SmartCount_PRO
                                     else if (helpnet_octet4.Contains('/'))
                                     {
                                         int helpnet_range = int.Parse(helpnet_octet4.Split('/')[1]);
-                                        int helpnet_range_count = Convert.ToInt32(Math.Pow(2, Convert.ToDouble(32 - helpnet_range)) - 2);
+                                        int helpnet_range_count = Convert.ToInt32(Math.Pow(2, 32 - helpnet_range) - 2);
                                         int helpnet_start_octet1 = int.Parse(helpnet_octet1);
                                         int helpnet_start_octet2 = int.Parse(helpnet_octet2);
                                         int helpnet_start_octet3 = int.Parse(helpnet_octet3);
@@ -657,13 +656,8 @@ namespace NorreLin_SmartCount_PRO
                     }
                 }
                 //scan loop
-                int scan_counter = 0;
-                // Counts the entries; equal to scan_ips.Count.
+                int scan_counter = scan_ips.Count;
                 int progress = 0;
-                for (int idx = 0; idx < scan_ips.Count; idx++)
-                {
-                    scan_counter++;
-                }
                 int scan_counter_helper = 0;
                 int device_counter = 0;
 
@@ -1131,20 +1125,19 @@ namespace NorreLin_SmartCount_PRO
             if (dept_mode == "1")
             {
                 // Department counters are read from the "department_counter" subfolder of db_dir.
-                string db_dept_folder_check = db_dir + "\\" + "department_counter";
-                if (Directory.Exists(db_dept_folder_check))
+                if (Directory.Exists(db_dept_dir))
                 {
-                    if (Directory.EnumerateFileSystemEntries(db_dept_folder_check).Any())
+                    if (Directory.EnumerateFileSystemEntries(db_dept_dir).Any())
                     {
                         //create temp-file-folder
-                        string temp_dir = db_dept_folder_check + "\\" + "tmp";
+                        string dept_temp_dir = db_dept_dir + "\\" + "tmp";
                         try
                         {
-                            if (!Directory.Exists(temp_dir))
+                            if (!Directory.Exists(dept_temp_dir))
                             {
-                                Directory.CreateDirectory(temp_dir);
+                                Directory.CreateDirectory(dept_temp_dir);
                             }
-                            System.IO.DirectoryInfo source_dir_info = new System.IO.DirectoryInfo(db_dept_folder_check);
+                            System.IO.DirectoryInfo source_dir_info = new System.IO.DirectoryInfo(db_dept_dir);
                             foreach (System.IO.FileInfo source_dir_file in source_dir_info.GetFiles())
                             {
                                 // The part of the file name before the first '_' is the department
@@ -1152,8 +1145,8 @@ namespace NorreLin_SmartCount_PRO
                                 // so the files of all devices with the same code are merged into
                                 // one temp file.
                                 string[] source_dir_file_parted = source_dir_file.Name.Split('_');
-                                string temp_dir_file = temp_dir + "\\" + source_dir_file_parted[0] + ".tmp";
-                                string[] source_file_content_last_line = System.IO.File.ReadLines(db_dept_folder_check + "\\" + source_dir_file.Name).Last().Split(';');
+                                string temp_dir_file = dept_temp_dir + "\\" + source_dir_file_parted[0] + ".tmp";
+                                string[] source_file_content_last_line = System.IO.File.ReadLines(db_dept_dir + "\\" + source_dir_file.Name).Last().Split(';');
                                 using (StreamWriter file_helper = File.AppendText(temp_dir_file))
                                 {
                                     // Only the four counters, fields 1 to 4 of the last line, are
@@ -1186,13 +1179,13 @@ namespace NorreLin_SmartCount_PRO
                         }
 
                         //generate report files
-                        System.IO.DirectoryInfo temp_dir_info = new System.IO.DirectoryInfo(temp_dir);
+                        System.IO.DirectoryInfo temp_dir_info = new System.IO.DirectoryInfo(dept_temp_dir);
                         string table_dept_string = "";
                         try
                         {
                             foreach (System.IO.FileInfo temp_dir_file in temp_dir_info.GetFiles())
                             {
-                                string[] file_lines = System.IO.File.ReadAllLines(temp_dir + "\\" + temp_dir_file.Name);
+                                string[] file_lines = System.IO.File.ReadAllLines(dept_temp_dir + "\\" + temp_dir_file.Name);
                                 string dept_code = "";
                                 // The last four characters, ".tmp", are removed to get the code
                                 // back: "A100.tmp" gives "A100".
@@ -1286,7 +1279,7 @@ namespace NorreLin_SmartCount_PRO
                         {
                             // The temp folder is removed after each run so the next run does not
                             // add its lines to old temp files.
-                            Directory.Delete(temp_dir, true);
+                            Directory.Delete(dept_temp_dir, true);
                         }
                         catch (Exception ex)
                         {
@@ -1615,7 +1608,7 @@ namespace NorreLin_SmartCount_PRO
                 catch (Exception ex)
                 {
                     this.Dispatcher.Invoke(() => main_display.Inlines.Add(new System.Windows.Documents.Run("\r\nFehler beim Generieren der E-Mail!") { Foreground = System.Windows.Media.Brushes.Red, FontStyle = System.Windows.FontStyles.Oblique, FontWeight = System.Windows.FontWeights.Bold }));
-                    this.Dispatcher.Invoke(() => main_display.Inlines.Add(new System.Windows.Documents.Run("\r\nFehlertext: " + ex.Message.ToString()) { Foreground = System.Windows.Media.Brushes.White, FontStyle = System.Windows.FontStyles.Oblique, FontWeight = System.Windows.FontWeights.Normal }));
+                    this.Dispatcher.Invoke(() => main_display.Inlines.Add(new System.Windows.Documents.Run("\r\nFehlertext: " + ex.Message) { Foreground = System.Windows.Media.Brushes.White, FontStyle = System.Windows.FontStyles.Oblique, FontWeight = System.Windows.FontWeights.Normal }));
                     WriteLog("error generating mail (mail-mode 2). exception: " + ex.ToString(), log_file, "ERROR");
                     // A failure here ends the run before the task file is updated and before a
                     // background shutdown.

@@ -29,7 +29,7 @@ namespace NorreLin_SmartCount_PRO
                 // Picks the newest *.log file under .\log by last write time. If the folder is
                 // missing or has no .log file, First() throws, log_file stays empty and later
                 // WriteLog calls write nothing.
-                log_file = new DirectoryInfo(Directory.GetCurrentDirectory() + @"\log").GetFiles("*.log").OrderByDescending(f => f.LastWriteTime).First().FullName.ToString();
+                log_file = new DirectoryInfo(Directory.GetCurrentDirectory() + @"\log").GetFiles("*.log").OrderByDescending(f => f.LastWriteTime).First().FullName;
             }
             catch
             {
@@ -696,11 +696,11 @@ namespace NorreLin_SmartCount_PRO
             try
             {
                 bool input_clicked = false;
-                SmtpTest wnd3 = new SmtpTest(test_address);
+                SmtpTest smtp_test_window = new SmtpTest(test_address);
 
-                if (wnd3.ShowDialog() == true)
+                if (smtp_test_window.ShowDialog() == true)
                 {
-                    test_address = wnd3.user_input;
+                    test_address = smtp_test_window.user_input;
                     input_clicked = true;
                 }
 
@@ -754,8 +754,8 @@ namespace NorreLin_SmartCount_PRO
             }
             catch (Exception ex)
             {
-                WriteLog("error sending smtp-setup-testmail. exception: " + ex.Message.ToString(), log_file, "ERROR");
-                MessageBox.Show("Fehler beim Senden der Test-Mail:\r\n\r\n" + ex.Message.ToString(), "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                WriteLog("error sending smtp-setup-testmail. exception: " + ex.Message, log_file, "ERROR");
+                MessageBox.Show("Fehler beim Senden der Test-Mail:\r\n\r\n" + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             // Runs even after an error, so the test can be retried.
