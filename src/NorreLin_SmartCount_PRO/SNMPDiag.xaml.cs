@@ -277,7 +277,7 @@ namespace NorreLin_SmartCount_PRO
                         string oid_string = "." + String.Join(".", snmp_oid_array);
                         // A row whose name or value cannot be read is skipped silently, and the
                         // walk continues.
-                        dt_list.Rows.Add(snmp_tree_list[0, tree_index].ToString(), oid_string.ToString(), snmp_tree_list[1, tree_index].ToString());
+                        dt_list.Rows.Add(snmp_tree_list[0, tree_index].ToString(), oid_string, snmp_tree_list[1, tree_index].ToString());
                     }
                     catch
                     {
@@ -439,7 +439,7 @@ namespace NorreLin_SmartCount_PRO
                         {
                             // ';' is the field separator, so it is replaced by a space in
                             // description and value. The OID has only dots.
-                            sw.WriteLine(line.col_desc.ToString().Replace(';', ' ') + ";" + line.col_oid.ToString() + ";" + line.col_value.ToString().Replace(';', ' '));
+                            sw.WriteLine(line.col_desc.Replace(';', ' ') + ";" + line.col_oid + ";" + line.col_value.Replace(';', ' '));
                         }
 
                         System.Windows.MessageBox.Show("Die Daten wurden erfolgreich exportiert:\r\n" + saveFileDialog1.FileName, "Export erfolgreich", System.Windows.MessageBoxButton.OK, MessageBoxImage.Information);
