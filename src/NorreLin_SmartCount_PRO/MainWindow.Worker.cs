@@ -184,7 +184,7 @@ namespace NorreLin_SmartCount_PRO
             tab_devicemgmt.IsEnabled = true;
             tab_extras.IsEnabled = true;
 
-            if (bt_update_devices.IsEnabled == false)   // Sofern die Abfrage von updateDeviceList() läuft (fehlendes ping, falsches SNMP etc.), müssen die Buttons aktiviert werden
+            if (bt_update_devices.IsEnabled == false)   // Sofern die Abfrage von "Geräte aktualisieren" läuft (fehlendes ping, falsches SNMP etc.), müssen die Buttons aktiviert werden
             {
                 // Add, delete and web UI stay locked unless the licence is active and the settings
                 // grid is enabled. Delete and web UI also need a selected device.
@@ -237,7 +237,7 @@ namespace NorreLin_SmartCount_PRO
 
             // Applies after every completion, chained or not, because a quick scan disables these
             // buttons and nothing else re-enables them.
-            if (bt_update_devices.IsEnabled == false)   // Sofern die Abfrage von updateDeviceList() läuft (fehlendes ping, falsches SNMP etc.), müssen die Buttons aktiviert werden
+            if (bt_update_devices.IsEnabled == false)   // Sofern die Abfrage von "Geräte aktualisieren" läuft (fehlendes ping, falsches SNMP etc.), müssen die Buttons aktiviert werden
             {
                 if (activation_mode == "LICENSED" && grid_settings.IsEnabled == true)
                 {
